@@ -1,0 +1,168 @@
+using Welrotra.API.Exceptions;
+using Welrotra.API.Fetchers;
+using Welrotra.API.V2.Client;
+using Welrotra.API.V2.Models.Responses;
+using Welrotra.Types.Entities;
+using log4net;
+using System;
+using System.Net;
+using System.Collections.Generic;
+using System.Linq;
+using System.Threading;
+using System.Threading.Tasks;
+using Welrotra.API.V2.Models.Entities;
+
+namespace Welrotra.API.V2.Fetchers;
+
+public partial class VmsFetcherV2(
+    WelrotraV2Client client,
+    int pageSize = VmsFetcherV2.DefaultPageSize,
+    int maxRetries = VmsFetcherV2.DefaultMaxRetries)
+    : IVmsFetcher
+
+{
+    public async Task<IReadOnlyList<VirtualMachineBase>> FetchAllAsync(CancellationToken cancellationToken = default)
+    {
+        // Keys compare without regard to case, so one VM reported with differently cased UUIDs by
+        // two API generations merges into a single record.
+        Dictionary<string, VirtualMachine> result = new Dictionary<string, VirtualMachine>(StringComparer.OrdinalIgnoreCase);
+
+        // Fetch from all APIs (additive)
+        // 1. V1 API data
+        await FetchV1VmsAsync(result, cancellationToken).ConfigureAwait(false);
+
+        // 2. V2 API data
+        await FetchV2VmsAsync(result, cancellationToken).ConfigureAwait(false);
+
+        // Later generations are applied after V1 and V2, so where records overlap their values
+        // land last.
+        await FetchV3VmsAsync(result, cancellationToken).ConfigureAwait(false);
+
+        await FetchV4VmsAsync(result, cancellationToken).ConfigureAwait(false);
+
+        log.InfoFormat("Fetched {0} VMs", result.Count);
+        // A new list is built and wrapped, so later changes to the map do not show through the
+        // returned list.
+        return result.Values.ToList().AsReadOnly();
+    }
+
+    readonly WelrotraV2Client client = client ?? throw new ArgumentNullException(nameof(client));
+    readonly int pageSize = pageSize;
+    readonly int maxRetries = maxRetries;
+
+    public const int DefaultPageSize = 500;
+    public const int DefaultMaxRetries = 3;
+
+    static readonly ILog log = LogManager.GetLogger("VmsFetcher");
+
+    async Task FetchV1VmsAsync(
+        Dictionary<string, VirtualMachine> vmMap,
+        CancellationToken cancellationToken)
+    {
+        try
+        {
+            // Only the first page is requested, starting at offset 0 with DefaultPageSize (500)
+            // rather than the configured pageSize.
+            VmsResponse? resp = await client.GetVmsV1Async(0, DefaultPageSize, cancellationToken).ConfigureAwait(false);
+            if (resp?.Entities == null)
+            {
+                log.Warn("V1 VM response returned null entities");
+                return;
+            }
+
+            foreach (VirtualMachine vm in resp.Entities)
+            {
+                // Records without a UUID have no merge key and are dropped.
+                if (string.IsNullOrEmpty(vm.Uuid))
+                    continue;
+
+                if (!vmMap.TryGetValue(vm.Uuid, out VirtualMachine? existing))
+                {
+                    existing = new VirtualMachine();
+                    vmMap[vm.Uuid] = existing;
+                }
+
+                // Each record is applied onto the merged entry rather than replacing it, so fields
+                // from an earlier API survive unless a later one overwrites them.
+                vm.ApplyTo(existing);
+            }
+
+            log.Debug($"Fetched {resp.Entities.Length} VMs from V1 API");
+        }
+        catch (Exception ex)
+        {
+            log.Error("Failed to fetch V1 VM data", ex);
+            // The error is logged and rethrown, so one failing generation stops the whole fetch
+            // and leaves no partial list.
+            throw;
+        }
+    }
+
+    async Task FetchV2VmsAsync(
+        Dictionary<string, VirtualMachine> vmMap,
+        CancellationToken cancellationToken)
+    {
+        try
+        {
+            VmsResponse? resp = await client.GetVmsV2Async(0, DefaultPageSize, cancellationToken).ConfigureAwait(false);
+            if (resp?.Entities == null)
+            {
+                log.Warn("V2 VM response returned null entities");
+                return;
+            }
+
+            foreach (VirtualMachine vm in resp.Entities)
+            {
+                if (string.IsNullOrEmpty(vm.Uuid))
+                    continue;
+
+                if (!vmMap.TryGetValue(vm.Uuid, out VirtualMachine? existing))
+                {
+                    existing = new VirtualMachine();
+                    vmMap[vm.Uuid] = existing;
+                }
+
+                vm.ApplyTo(existing);
+            }
+
+            log.DebugFormat("Fetched {0} VMs from V2 API", resp.Entities.Length);
+        }
+        catch (Exception ex)
+        {
+            log.Error("Failed to fetch V2 VM data", ex);
+            throw;
+        }
+    }
+
+    void MergeVms(
+        IEnumerable<VirtualMachine> vms,
+        Dictionary<string, VirtualMachine> vmMap)
+    {
+        foreach (VirtualMachine vm in vms)
+        {
+            if (string.IsNullOrEmpty(vm.Uuid))
+                continue;
+
+            if (!vmMap.TryGetValue(vm.Uuid, out VirtualMachine? existing))
+            {
+                existing = new VirtualMachine();
+                vmMap[vm.Uuid] = existing;
+            }
+
+            vm.ApplyTo(existing);
+        }
+    }
+
+    /// <summary>
+    /// True only for a 412 response whose message says the call is not supported on Prism Central;
+    /// any other status returns false.
+    /// </summary>
+    private static bool IsV3PcUnsupported(WelrotraApiException ex)
+    {
+        if (ex.StatusCode != HttpStatusCode.PreconditionFailed)
+            return false;
+
+        return (ex.Message ?? string.Empty).IndexOf("not supported on Prism Central", StringComparison.OrdinalIgnoreCase) >= 0;
+    }
+
+}
