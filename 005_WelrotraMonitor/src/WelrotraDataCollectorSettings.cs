@@ -28,7 +28,7 @@ namespace Welrotra.Monitor
             // Only the interval and SSL mode are set here; the other defaults come from the
             // property initializers.
             CollectionIntervalSeconds = DefaultIntervalSeconds;
-            SslMode = SslCertificateMode.AllowSelfSigned;
+            SslMode = SslCertificateMode.TrustAll;
         }
 
         /// <summary>
@@ -53,7 +53,7 @@ namespace Welrotra.Monitor
 
         /// <summary>
         /// SSL certificate validation mode.
-        /// Default: AllowSelfSigned.
+        /// Default: TrustAll.
         /// </summary>
         public SslCertificateMode SslMode { get; set; }
 

@@ -36,7 +36,7 @@ namespace Welrotra.API.Credentials
         /// <summary>
         /// Gets the credential type.
         /// </summary>
-        public CredentialType CredentialType => CredentialType.BasicAuth;
+        public CredentialType CredentialType => CredentialType.Basic;
 
         /// <summary>
         /// Validates that the credential is not null or whitespace.

@@ -23,11 +23,11 @@ namespace Welrotra.API.Http
 
             switch (mode)
             {
-                case SslCertificateMode.ValidateCertificate:
+                case SslCertificateMode.Validate:
                     // Default behavior - rely on .NET certificate validation
                     break;
 
-                case SslCertificateMode.DisableValidation:
+                case SslCertificateMode.TrustAll:
                     // WARNING: This is insecure and should only be used for testing
                     handler.ServerCertificateCustomValidationCallback =
                         (request, cert, chain, errors) => true;

@@ -31,6 +31,11 @@ namespace Welrotra.API.V2.Client
         public WelrotraConnectionSettings Settings => _settings;
 
         /// <summary>
+        /// Gets the underlying HttpClient for advanced operations.
+        /// </summary>
+        public HttpClient HttpClient => _httpClient;
+
+        /// <summary>
         /// Whether the client is connected and ready to make requests
         /// </summary>
         public bool IsConnected { get; private set; }
@@ -162,6 +167,26 @@ namespace Welrotra.API.V2.Client
         }
 
         /// <summary>
+        /// Gets the virtual machines using API v3.
+        /// </summary>
+        /// <returns>Response containing the VMs from offset on, at most length of them</returns>
+        public async Task<VmsV3Response> GetVmsV3Async(
+            int offset = 0,
+            int length = 500,
+            CancellationToken cancellationToken = default)
+        {
+            var endpoint = "/api/welrotra/v3/vms/list";
+            Log.Debug($"POST {endpoint}");
+
+            var content = new StringContent(
+                JsonConvert.SerializeObject(new { kind = "vm", offset, length }),
+                Encoding.UTF8,
+                "application/json");
+            var response = await _httpClient.PostAsync(endpoint, content, cancellationToken).ConfigureAwait(false);
+            return await HandleResponse<VmsV3Response>(response, endpoint).ConfigureAwait(false);
+        }
+
+        /// <summary>
         /// Gets all hosts using API v2.
         /// </summary>
         /// <returns>Response containing all hosts</returns>
@@ -254,27 +279,27 @@ namespace Welrotra.API.V2.Client
         
         public Task PowerOnVmAsync(string vmUuid, CancellationToken cancellationToken = default)
         {
-            return ExecuteVmActionAsync(vmUuid, WelrotraAction.PowerOn, cancellationToken);
+            return ExecuteVmActionAsync(vmUuid, WelrotraAction.PowerOnVm, cancellationToken);
         }
 
         public Task ForcePowerOffVmAsync(string vmUuid, CancellationToken cancellationToken = default)
         {
-            return ExecuteVmActionAsync(vmUuid, WelrotraAction.PowerOff, cancellationToken);
+            return ExecuteVmActionAsync(vmUuid, WelrotraAction.ForcePowerOffVm, cancellationToken);
         }
 
         public Task ForceResetVmAsync(string vmUuid, CancellationToken cancellationToken = default)
         {
-            return ExecuteVmActionAsync(vmUuid, WelrotraAction.Reset, cancellationToken);
+            return ExecuteVmActionAsync(vmUuid, WelrotraAction.ForceResetVm, cancellationToken);
         }
 
         public Task ShutdownGuestAsync(string vmUuid, CancellationToken cancellationToken = default)
         {
-            return ExecuteVmActionAsync(vmUuid, WelrotraAction.AcpiShutdown, cancellationToken);
+            return ExecuteVmActionAsync(vmUuid, WelrotraAction.ShutdownGuest, cancellationToken);
         }
 
         public Task RestartGuestAsync(string vmUuid, CancellationToken cancellationToken = default)
         {
-            return ExecuteVmActionAsync(vmUuid, WelrotraAction.Reboot, cancellationToken);
+            return ExecuteVmActionAsync(vmUuid, WelrotraAction.RestartGuest, cancellationToken);
         }
 
         // Helper method to map WelrotraAction to actual Welrotra API action names
@@ -282,19 +307,19 @@ namespace Welrotra.API.V2.Client
         {
             switch (action)
             {
-                case WelrotraAction.PowerOn:
+                case WelrotraAction.PowerOnVm:
                     return "on";
 
-                case WelrotraAction.PowerOff:
+                case WelrotraAction.ForcePowerOffVm:
                     return "OFF"; // Hard power off
 
-                case WelrotraAction.Reset:
+                case WelrotraAction.ForceResetVm:
                     return "RESET"; // Hard reset
 
-                case WelrotraAction.AcpiShutdown:
+                case WelrotraAction.ShutdownGuest:
                     return "ACPI_SHUTDOWN"; // Soft shutdown
 
-                case WelrotraAction.Reboot:
+                case WelrotraAction.RestartGuest:
                     return "ACPI_REBOOT"; // Soft reboot
 
                 default:
@@ -437,7 +462,7 @@ namespace Welrotra.API.V2.Client
                 case HttpStatusCode.ServiceUnavailable:
                     return StatusCode.ServiceUnavailable;
                 default:
-                    return StatusCode.Unknown;
+                    return StatusCode.GeneralError;
             }
         }
 

@@ -64,7 +64,7 @@ public class VDisksFetcherV2 : IVDisksFetcher
                 try
                 {
                     response = await _client
-                        .GetVDisksAsync(offset, _pageSize, cancellationToken)
+                        .GetVirtualDisksAsync(offset / _pageSize + 1, _pageSize, cancellationToken)
                         .ConfigureAwait(false);
                     break;
                 }

@@ -42,7 +42,7 @@ public class VersionDetector
             if (v4CapabilityCheck.IsSuccessStatusCode)
             {
                 _log.Info("V4 API detected and available");
-                return ApiVersion.v4;
+                return ApiVersion.V4;
             }
         }
         catch (Exception ex)
@@ -56,7 +56,7 @@ public class VersionDetector
         _log.Info("V4 API not available, defaulting to V2");
         // Reached on every failure path; V2 is never probed, so this result does not prove V2 is
         // reachable.
-        return ApiVersion.v2;
+        return ApiVersion.V2;
     }
 
     /// <summary>
@@ -71,10 +71,10 @@ public class VersionDetector
         var result = new VersionDetectionResult
         {
             DetectedVersion = version,
-            IsV4Supported = version == ApiVersion.v4
+            IsV4Supported = version == ApiVersion.V4
         };
 
-        if (version == ApiVersion.v4)
+        if (version == ApiVersion.V4)
         {
             result.Message = "V4 API is available and supported";
         }
@@ -96,7 +96,7 @@ public class VersionDetector
             // Try to make a simple authenticated call appropriate for the version
             string testEndpoint;
             // Any version other than v4 uses the v1 cluster endpoint as its test.
-            if (preferredVersion == ApiVersion.v4)
+            if (preferredVersion == ApiVersion.V4)
             {
                 // V4 test - get cluster info
                 testEndpoint = WelrotraV4Constants.GetClusterMgmtUrl(WelrotraV4Constants.ClusterMgmtEndpoints.Clusters) + "?$limit=1";

@@ -98,7 +98,7 @@ namespace Welrotra.API.V4.Client
             string host,
             string username,
             string password,
-            SslCertificateMode sslMode = SslCertificateMode.IgnoreWarnings)
+            SslCertificateMode sslMode = SslCertificateMode.TrustAll)
         {
             var settings = new WelrotraConnectionSettings
             {
@@ -125,7 +125,7 @@ namespace Welrotra.API.V4.Client
         public static WelrotraV4Client CreateWithApiKey(
             string host,
             string apiKey,
-            SslCertificateMode sslMode = SslCertificateMode.IgnoreWarnings)
+            SslCertificateMode sslMode = SslCertificateMode.TrustAll)
         {
             var settings = new WelrotraConnectionSettings
             {
@@ -579,8 +579,8 @@ namespace Welrotra.API.V4.Client
                 HttpStatusCode.Forbidden => Types.Enum.StatusCode.Forbidden,
                 HttpStatusCode.NotFound => Types.Enum.StatusCode.NotFound,
                 HttpStatusCode.InternalServerError => Types.Enum.StatusCode.InternalServerError,
-                HttpStatusCode.ServiceUnavailable => Types.Enum.StatusCode.ServiceNotAvailable,
-                _ => Types.Enum.StatusCode.UnknownError
+                HttpStatusCode.ServiceUnavailable => Types.Enum.StatusCode.ServiceUnavailable,
+                _ => Types.Enum.StatusCode.GeneralError
             };
         }
 

@@ -12,7 +12,7 @@ namespace Welrotra.API.V4.Fetchers
 {
     /// <summary>
     /// Adapter that bridges v4 SDK clusters API to the v3-compatible IClustersFetcher interface.
-    /// Converts v4 Cluster models to v3 ClusterBase abstract class using the V4ClusterAdapter.
+    /// A v4 Cluster already is a ClusterBase, so the same objects are handed on.
     /// </summary>
     public class ClustersFetcherV4Adapter : IClustersFetcher
     {
@@ -67,9 +67,9 @@ namespace Welrotra.API.V4.Fetchers
             // converted and returned.
             while (hasMore && !cancellationToken.IsCancellationRequested)
             {
-                var response = await _client.Clusters.ListClustersAsync(
-                    page: page,
+                var response = await _client.GetClustersAsync(
                     limit: _pageSize,
+                    skip: page * _pageSize,
                     cancellationToken: cancellationToken
                 ).ConfigureAwait(false);
 
@@ -95,13 +95,13 @@ namespace Welrotra.API.V4.Fetchers
                 Log.Debug(string.Format("Fetched page {0}. Total clusters: {1}", page, allClusters.Count));
             }
 
-            // Convert v4 Cluster models to v3-compatible ClusterBase using the adapter
+            // The v4 Cluster objects are handed on as they are, so a stats decorator can apply
+            // stats to them.
             var v3Clusters = new List<ClusterBase>();
             foreach (var cluster in allClusters)
             {
-                // Conversion waits until all pages are in, so a failing request leaves nothing
-                // converted.
-                v3Clusters.Add(V4ClusterAdapter.FromV4Cluster(cluster));
+                // Nothing is returned until all pages are in, so a failing request leaves nothing.
+                v3Clusters.Add(cluster);
             }
 
             Log.InfoFormat("Successfully fetched {0} clusters from Prism Central v4 API", v3Clusters.Count);

@@ -49,7 +49,7 @@ namespace Welrotra.API.V4.Fetchers
                 ListResponseV4<Welrotra.API.V4.Models.Entities.Datastore> response;
                 try
                 {
-                    response = await this.client.ListDatastoresAsync(page, this.pageSize, cancellationToken)
+                    response = await this.client.GetStorageContainersAsync(this.pageSize, page * this.pageSize, cancellationToken: cancellationToken)
                         .ConfigureAwait(false);
                 }
                 catch (Exception ex)
@@ -61,10 +61,10 @@ namespace Welrotra.API.V4.Fetchers
                         $"v4 datastores fetch failed on page {page} after retries.", ex);
                 }
 
-                log.Debug($"DatastoresFetcherV4Adapter: page {page}, returned {response.Items?.Count ?? 0} items");
+                log.Debug($"DatastoresFetcherV4Adapter: page {page}, returned {response.Data?.Count ?? 0} items");
 
-                // A page with null Items counts as empty rather than failing.
-                allV4Datastores.AddRange(response.Items ?? new List<Welrotra.API.V4.Models.Entities.Datastore>());
+                // A page with null Data counts as empty rather than failing.
+                allV4Datastores.AddRange(response.Data ?? new List<Welrotra.API.V4.Models.Entities.Datastore>());
 
                 // A missing total counts as zero, which ends paging after the first page whatever
                 // that page held.
@@ -73,7 +73,7 @@ namespace Welrotra.API.V4.Fetchers
                 // Paging stops once the count read reaches the reported total, or on an empty
                 // page, so a total that stays above what the service returns cannot loop forever.
                 // Example: total 250 at 100 per page reads pages 0, 1 and 2, and stops after 250.
-                hasMore = (fetched < totalItems) && ((response.Items?.Count ?? 0) > 0);
+                hasMore = (fetched < totalItems) && ((response.Data?.Count ?? 0) > 0);
 
                 log.Debug($"  Page {page}: fetched {fetched} of {totalItems} total");
                 page++;
@@ -88,7 +88,7 @@ namespace Welrotra.API.V4.Fetchers
                 DatastoreBase datastore = v4;
                 results.Add(datastore);
                 log.Debug($"  mapped container '{v4.Name}' (ext_id={v4.ExtId}) " +
-                          $"container_ext_ids=[{(v4.ContainerExtIds != null ? string.Join(",", v4.ContainerExtIds) : "null")}]");
+                          $"cluster_ext_id={v4.ClusterExtId ?? "null"}");
             }
             return results;
         }

@@ -48,7 +48,7 @@ namespace Welrotra.API.V4.Fetchers
                 ListResponseV4<Welrotra.API.V4.Models.Entities.Host> response;
                 try
                 {
-                    response = await this.client.ListHostsAsync(page, this.pageSize, cancellationToken).ConfigureAwait(false);
+                    response = await this.client.GetHostsAsync(this.pageSize, page * this.pageSize, cancellationToken: cancellationToken).ConfigureAwait(false);
                 }
                 catch (Exception ex)
                 {
@@ -58,10 +58,10 @@ namespace Welrotra.API.V4.Fetchers
                     throw new InvalidOperationException($"v4 hosts fetch failed on page {page} after retries.", ex);
                 }
 
-                log.Debug($"HostsFetcherV4Adapter: page {page}, returned {response.Items?.Count ?? 0} items");
+                log.Debug($"HostsFetcherV4Adapter: page {page}, returned {response.Data?.Count ?? 0} items");
 
-                // A page with null Items counts as empty.
-                allV4Hosts.AddRange(response.Items ?? new List<Welrotra.API.V4.Models.Entities.Host>());
+                // A page with null Data counts as empty.
+                allV4Hosts.AddRange(response.Data ?? new List<Welrotra.API.V4.Models.Entities.Host>());
 
                 // A missing total counts as zero, which ends paging after the first page.
                 int totalItems = response.Metadata?.TotalAvailableResults ?? 0;
@@ -69,7 +69,7 @@ namespace Welrotra.API.V4.Fetchers
                 // Stops when the count reaches the total or a page comes back empty, so a total
                 // that is never reached cannot loop forever. Example: total 120 at 100 per page
                 // stops after page 1.
-                hasMore = (fetched < totalItems) && ((response.Items?.Count ?? 0) > 0);
+                hasMore = (fetched < totalItems) && ((response.Data?.Count ?? 0) > 0);
 
                 log.Debug($"  Page {page}: fetched {fetched} of {totalItems} total");
                 page++;
@@ -84,7 +84,7 @@ namespace Welrotra.API.V4.Fetchers
                 HostBase host = v4;
                 results.Add(host);
                 log.Debug($"  mapped host '{v4.Name}' (ext_id={v4.ExtId}) " +
-                          $"cvm_ips=[{(v4.ControllerVm?.Ip != null ? string.Join(",", v4.ControllerVm.Ip) : "null")}]");
+                          $"cvm_ip=[{v4.ControllerVm?.IpAddress ?? "null"}]");
             }
             return results;
         }

@@ -52,9 +52,9 @@ namespace Welrotra.API.V4.Fetchers
             {
                 try
                 {
-                    ListResponseV4<ApiV4.Snapshot> response = await _client.ListSnapshotsAsync(
+                    ListResponseV4<ApiV4.Snapshot> response = await _client.GetVmRecoveryPointsAsync(
                         filter: V4Filter.ValidOnly(),
-                        page: page,
+                        skip: page * _pageSize,
                         limit: _pageSize,
                         cancellationToken: cancellationToken).ConfigureAwait(false);
 

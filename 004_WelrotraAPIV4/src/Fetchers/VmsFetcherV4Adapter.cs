@@ -8,7 +8,6 @@ using Welrotra.API.V4.Client;
 using Welrotra.API.V4.Models.Entities;
 using Welrotra.API.V4.Models.Responses;
 using Welrotra.Types.Entities;
-using Welrotra.Types.Entities.Vm;
 using V4Filter = Welrotra.API.V4.Models.Common.FilterOptions;
 using ApiV4 = Welrotra.API.V4.Models.Entities;
 
@@ -54,9 +53,9 @@ namespace Welrotra.API.V4.Fetchers
             {
                 try
                 {
-                    ListResponseV4<ApiV4.VirtualMachine> response = await _client.ListVmsAsync(
+                    ListResponseV4<ApiV4.VirtualMachine> response = await _client.GetVmsAsync(
                         filter: V4Filter.ValidOnly(),
-                        page: page,
+                        skip: page * _pageSize,
                         limit: _pageSize,
                         cancellationToken: cancellationToken).ConfigureAwait(false);
 
@@ -84,6 +83,11 @@ namespace Welrotra.API.V4.Fetchers
                     Logger.Warn($"Error fetching VMs page {page}: {ex.Message}");
                     throw;
                 }
+            }
+
+            foreach (var vm in allVms)
+            {
+                PopulateIpAddresses(vm);
             }
 
             Logger.Info($"Fetched {allVms.Count} VMs from v4.1 API");

@@ -6,7 +6,6 @@ using System.Threading.Tasks;
 using Welrotra.API.Fetchers;
 using Welrotra.API.V4.Stats;
 using Welrotra.Types.Entities;
-using Welrotra.Types.Entities.Vm;
 
 namespace Welrotra.API.V4.Fetchers
 {

@@ -59,7 +59,7 @@ namespace Welrotra.API.V4.Stats
 
             // Returns a map from VM id to metric name and value. VMs missing from the response, or
             // any failure, simply leave no entry.
-            return await FetchStatsAsync(EntityType.MH_VM, vmExtIds, metricNames, cancellationToken).ConfigureAwait(false);
+            return await FetchStatsAsync(EntityType.VirtualMachine, vmExtIds, metricNames, cancellationToken).ConfigureAwait(false);
         }
 
         /// <summary>
@@ -80,7 +80,7 @@ namespace Welrotra.API.V4.Stats
 
             // Returns a map from host id to metric name and value. Failures give an empty map
             // rather than an exception.
-            return await FetchStatsAsync(EntityType.HOST, hostExtIds, metricNames, cancellationToken).ConfigureAwait(false);
+            return await FetchStatsAsync(EntityType.Host, hostExtIds, metricNames, cancellationToken).ConfigureAwait(false);
         }
 
         /// <summary>
@@ -100,7 +100,7 @@ namespace Welrotra.API.V4.Stats
 
             // Returns a map from cluster id to metric name and value. Failures give an empty map
             // rather than an exception.
-            return await FetchStatsAsync(EntityType.CLUSTER, clusterExtIds, metricNames, cancellationToken).ConfigureAwait(false);
+            return await FetchStatsAsync(EntityType.Cluster, clusterExtIds, metricNames, cancellationToken).ConfigureAwait(false);
         }
 
         /// <summary>
@@ -129,7 +129,7 @@ namespace Welrotra.API.V4.Stats
 
             // Returns a map from container id to metric name and value. Metrics that failed to
             // parse are absent from the inner map.
-            return await FetchStatsAsync(EntityType.STORAGE_CONTAINER, idsList, metricNames, cancellationToken).ConfigureAwait(false);
+            return await FetchStatsAsync(EntityType.Datastore, idsList, metricNames, cancellationToken).ConfigureAwait(false);
         }
 
         /// <summary>
@@ -397,11 +397,11 @@ namespace Welrotra.API.V4.Stats
             // Map entity types to Prism v3 entity type names.
             switch (entityType)
             {
-                case EntityType.MH_VM: return "mh_vm";
-                case EntityType.HOST: return "host";
-                case EntityType.CLUSTER: return "cluster";
-                case EntityType.STORAGE_CONTAINER: return "storage_container";
-                case EntityType.VIRTUAL_DISK: return "virtual_disk";
+                case EntityType.VirtualMachine: return "mh_vm";
+                case EntityType.Host: return "host";
+                case EntityType.Cluster: return "cluster";
+                case EntityType.Datastore: return "storage_container";
+                case EntityType.VDisk: return "virtual_disk";
                 default: return entityType.ToString().ToLowerInvariant();
             }
         }

@@ -136,7 +136,7 @@ namespace Welrotra.Monitor.Repository
         public IReadOnlyList<EntityChange> Update(IEnumerable<TEntity> newEntities)
         {
             // A null sequence reports nothing and leaves the cache untouched. An empty sequence
-            // instead reports every cached entity as Deleted and empties the cache.
+            // instead reports every cached entity as Removed and empties the cache.
             if (newEntities == null) return Array.Empty<EntityChange>();
 
             var changes = new List<EntityChange>();
@@ -162,14 +162,14 @@ namespace Welrotra.Monitor.Repository
                 {
                     if (_entities.ContainsKey(kvp.Key))
                     {
-                        // Any UUID present in both passes is reported as Modified; the entity
+                        // Any UUID present in both passes is reported as Updated; the entity
                         // contents are never compared. For example, old {a, b} and new {b, c} give
-                        // b Modified, c Created and a Deleted, with Deleted entries listed last.
-                        changes.Add(new EntityChange(kvp.Value, ChangeType.Modified));
+                        // b Updated, c Added and a Removed, with Removed entries listed last.
+                        changes.Add(new EntityChange(kvp.Value, ChangeType.Updated));
                     }
                     else
                     {
-                        changes.Add(new EntityChange(kvp.Value, ChangeType.Created));
+                        changes.Add(new EntityChange(kvp.Value, ChangeType.Added));
                     }
                 }
 
@@ -178,7 +178,7 @@ namespace Welrotra.Monitor.Repository
                 {
                     if (!newDict.ContainsKey(kvp.Key))
                     {
-                        changes.Add(new EntityChange(kvp.Value, ChangeType.Deleted));
+                        changes.Add(new EntityChange(kvp.Value, ChangeType.Removed));
                     }
                 }
 
@@ -204,7 +204,7 @@ namespace Welrotra.Monitor.Repository
             {
                 // ToList is required here. A lazy Select would run only after the Clear below and
                 // would yield nothing.
-                var deleted = _entities.Values.Select(e => new EntityChange(e, ChangeType.Deleted)).ToList();
+                var deleted = _entities.Values.Select(e => new EntityChange(e, ChangeType.Removed)).ToList();
                 _entities.Clear();
                 _lastUpdate = DateTime.UtcNow;
                 return deleted.AsReadOnly();

@@ -4,10 +4,6 @@ using Newtonsoft.Json;
 
 
 
-using Welrotra.Rest;
-using Welrotra.API.V2.Models.V2;
-using Welrotra.Rest.Error;
-using Welrotra.Tasks;
 
 namespace Welrotra.API.V2.Models.Common
 {

@@ -1,5 +1,4 @@
 using Welrotra.Types.Entities;
-using Welrotra.Types.Entities.NameValuePair;
 using Newtonsoft.Json;
 using System.Runtime.Serialization;
 using System.Collections.Generic;

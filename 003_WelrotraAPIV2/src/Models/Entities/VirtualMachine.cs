@@ -469,9 +469,9 @@ namespace Welrotra.API.V2.Models.Entities
                 target.IsControllerVm = this.IsControllerVm;
             }
 
-            // Memory and CPU counts are copied only for controller VMs, and only into zeroed
-            // target fields.
-            if (target.IsControllerVm)
+            // Memory and CPU counts are copied for every VM but controller VMs, and only into
+            // zeroed target fields.
+            if (!target.IsControllerVm)
             {
                 if (this.MemorySizeBytes > 0)
                 {

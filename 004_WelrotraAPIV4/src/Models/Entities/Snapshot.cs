@@ -2,7 +2,6 @@ using System;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Converters;
 using Welrotra.Types.Entities;
-using Welrotra.Types.VM;
 using Welrotra.API.V4.Models.Common;
 
 namespace Welrotra.API.V4.Models.Entities

@@ -1,0 +1,44 @@
+using System.Linq;
+using System.Threading;
+using System.Threading.Tasks;
+using WelrotraService;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace Welrotra.Tests
+{
+    /// <summary>
+    /// Keeps one stand-in running in this process for the tests that talk to the service. A test
+    /// that needs other arguments gets a new one; a test that changes the service's state gets a
+    /// new one, and the next test after it another.
+    /// </summary>
+    public static class StandInHost
+    {
+        public const string Host = "localhost";
+        private static readonly SemaphoreSlim Gate = new SemaphoreSlim(1, 1);
+        private static StandIn _current;
+        private static string[] _currentArgs;
+        private static bool _changed;
+
+        public static async Task<StandIn> StartAsync(bool changesState = false, params string[] args)
+        {
+            await Gate.WaitAsync();
+            try
+            {
+                if (_current != null && !changesState && !_changed && _currentArgs.SequenceEqual(args))
+                    return _current;
+                if (_current != null)
+                    await _current.DisposeAsync();
+                _current = await StandIn.StartAsync(args);
+                _currentArgs = args;
+                _changed = changesState;
+                return _current;
+            }
+            finally
+            {
+                Gate.Release();
+            }
+        }
+    }
+}
