@@ -29,7 +29,7 @@ namespace Welrotra.API
         /// <param name="credential">Basic or API key credential.</param>
         /// <param name="ownsHttpClient">Whether disposing the HttpClient also disposes its handlers.</param>
         /// <returns>An HttpClient whose BaseAddress is the service root.</returns>
-        public static HttpClient Create(WelrotraConnectionSettings settings, ICredential credential, bool ownsHttpClient)
+        public static HttpClient Create(WelrotraConnectionSettings settings, ICredential credential, bool ownsHttpClient = true)
         {
             if (settings == null) throw new ArgumentNullException(nameof(settings));
             if (credential == null) throw new ArgumentNullException(nameof(credential));
