@@ -6,13 +6,12 @@ using Welrotra.Monitor;
 using Welrotra.Monitor.Events;
 using Welrotra.Types.Enum;
 using Xunit;
+using static Welrotra.Tests.StandInHost;
 
 namespace Welrotra.Tests
 {
     public class CollectorTests
     {
-        private const string Web01 = "00000003-7b7b-4000-8000-000000000001";
-
         [Theory]
         [InlineData(ApiVersionPreference.ForceV2, false)]
         [InlineData(ApiVersionPreference.ForceV4, false)]

@@ -16,6 +16,11 @@ namespace Welrotra.Tests
     public static class StandInHost
     {
         public const string Host = "localhost";
+
+        // Ids from the inventory the stand-in ships.
+        public const string Web01 = "00000003-7b7b-4000-8000-000000000001";
+        public const string Host1 = "00000002-4a4a-4000-8000-000000000001";
+        public const string ClusterId = "00000001-c1c1-4000-8000-000000000001";
         private static readonly SemaphoreSlim Gate = new SemaphoreSlim(1, 1);
         private static StandIn _current;
         private static string[] _currentArgs;

@@ -8,14 +8,12 @@ using Welrotra.API.V2.Models.Entities;
 using Welrotra.API.V4.Client;
 using Welrotra.Types.Enum;
 using Xunit;
+using static Welrotra.Tests.StandInHost;
 
 namespace Welrotra.Tests
 {
     public class V2ClientTests
     {
-        private const string Web01 = "00000003-7b7b-4000-8000-000000000001";
-        private const string Host1 = "00000002-4a4a-4000-8000-000000000001";
-
         private static async Task<WelrotraV2Client> ConnectAsync(bool changesState = false)
         {
             var standIn = await StandInHost.StartAsync(changesState);

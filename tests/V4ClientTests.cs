@@ -7,15 +7,12 @@ using Welrotra.API.V4.Models.Entities;
 using Welrotra.API.V4.Stats;
 using Welrotra.Types.Enum;
 using Xunit;
+using static Welrotra.Tests.StandInHost;
 
 namespace Welrotra.Tests
 {
     public class V4ClientTests
     {
-        private const string Web01 = "00000003-7b7b-4000-8000-000000000001";
-        private const string Host1 = "00000002-4a4a-4000-8000-000000000001";
-        private const string ClusterId = "00000001-c1c1-4000-8000-000000000001";
-
         private static async Task<WelrotraV4Client> ConnectAsync(params string[] args)
         {
             var standIn = await StandInHost.StartAsync(false, args);

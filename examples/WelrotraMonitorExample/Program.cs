@@ -25,7 +25,6 @@ namespace Welrotra.Examples
 
             var settings = new WelrotraDataCollectorSettings(args[0]);
             int cycles = 1;
-            int i = 1;
             if (args[1] == "--api-key")
             {
                 settings.ApiKey = args[2];
@@ -35,7 +34,7 @@ namespace Welrotra.Examples
                 settings.Username = args[1];
                 settings.Password = args[2];
             }
-            for (i = 3; i + 1 < args.Length; i += 2)
+            for (int i = 3; i + 1 < args.Length; i += 2)
             {
                 switch (args[i])
                 {

@@ -34,17 +34,17 @@ public sealed class Inventory
     public Dictionary<string, double> HostStats(HostItem host)
     {
         var stats = new Dictionary<string, double>(host.Stats ?? new());
-        stats["num_vms"] = Vms.Count(v => v.HostUuid == host.Uuid);
+        stats["num_vms"] = VmCount(host);
         return stats;
     }
 
     public Dictionary<string, double> ClusterStats(ClusterItem cluster)
     {
-        var hosts = Hosts.Where(h => h.ClusterUuid == cluster.Uuid).ToList();
+        var hosts = HostsIn(cluster);
         var stats = new Dictionary<string, double>(cluster.Stats ?? new())
         {
             ["num_hosts"] = hosts.Count,
-            ["num_vms"] = Vms.Count(v => v.ClusterUuid == cluster.Uuid),
+            ["num_vms"] = VmCount(cluster),
             ["total_cpu_capacity_hz"] = hosts.Sum(h => (double)h.NumCpuCores * h.CpuFrequencyHz),
             ["total_memory_capacity_bytes"] = hosts.Sum(h => (double)h.MemoryBytes),
             ["total_storage_capacity_bytes"] = StorageContainers.Where(c => c.ClusterUuid == cluster.Uuid).Sum(c => (double)c.MaxCapacity)
@@ -58,6 +58,12 @@ public sealed class Inventory
         stats["storage.user_unreserved_usage_bytes"] = UsedBytes(container);
         return stats;
     }
+
+    public List<HostItem> HostsIn(ClusterItem cluster) => Hosts.Where(h => h.ClusterUuid == cluster.Uuid).ToList();
+
+    public int VmCount(HostItem host) => Vms.Count(v => v.HostUuid == host.Uuid);
+
+    public int VmCount(ClusterItem cluster) => Vms.Count(v => v.ClusterUuid == cluster.Uuid);
 
     /// <summary>
     /// A container's used bytes: the capacity of the virtual disks that live on it.

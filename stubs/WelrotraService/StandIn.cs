@@ -174,164 +174,119 @@ public sealed class StandIn : IAsyncDisposable
 
     void MapV1AndV2()
     {
-        app.MapGet(V1 + "/cluster", () =>
+        MapRead(V1 + "/cluster", _ =>
         {
-            lock (gate)
-            {
-                var cluster = inventory.Clusters.First();
-                return Json(new { uuid = cluster.Uuid, name = cluster.Name, version = cluster.Version });
-            }
+            var cluster = inventory.Clusters.First();
+            return new { uuid = cluster.Uuid, name = cluster.Name, version = cluster.Version };
         });
 
-        app.MapGet(V1 + "/vms", (HttpRequest request) =>
+        MapRead(V1 + "/vms", request => Page(inventory.Vms, Query(request, "offset", 0), Query(request, "count", 500), vm => new
         {
-            lock (gate)
+            uuid = vm.Uuid,
+            vmName = vm.Name,
+            powerState = vm.PowerState,
+            hostUuid = vm.HostUuid,
+            hostName = inventory.Hosts.FirstOrDefault(h => h.Uuid == vm.HostUuid)?.Name,
+            clusterUuid = vm.ClusterUuid,
+            memoryCapacityInBytes = vm.MemoryMb * 1024 * 1024,
+            runningOnNdfs = vm.ControllerVm,
+            stats = AsText(vm.Stats ?? new())
+        }));
+
+        MapRead(V2 + "/vms", request => Page(inventory.Vms, Query(request, "offset", 0), Query(request, "count", 500), vm => new
+        {
+            uuid = vm.Uuid,
+            powerState = vm.PowerState,
+            num_vcpus = vm.NumVcpus,
+            num_cores_per_vcpu = vm.NumCoresPerVcpu,
+            memorySizeBytes = vm.MemoryMb * 1024 * 1024,
+            runningOnNdfs = vm.ControllerVm,
+            vm_disk_info = inventory.VirtualDisks.Where(d => d.VmUuid == vm.Uuid).Select(d => new
             {
-                return Json(Page(inventory.Vms, Query(request, "offset", 0), Query(request, "count", 500), vm => new
-                {
-                    uuid = vm.Uuid,
-                    vmName = vm.Name,
-                    powerState = vm.PowerState,
-                    hostUuid = vm.HostUuid,
-                    hostName = inventory.Hosts.FirstOrDefault(h => h.Uuid == vm.HostUuid)?.Name,
-                    clusterUuid = vm.ClusterUuid,
-                    memoryCapacityInBytes = vm.MemoryMb * 1024 * 1024,
-                    runningOnNdfs = vm.ControllerVm,
-                    stats = AsText(vm.Stats ?? new())
-                }));
-            }
+                size = d.CapacityBytes,
+                storage_container_uuid = d.StorageContainerUuid,
+                disk_address = new { device_bus = d.DiskAddress.Split('.')[0], device_index = int.Parse(d.DiskAddress.Split('.')[1]), vmdisk_uuid = d.Uuid }
+            })
+        }));
+
+        MapRead(V2 + "/hosts", _ => Entities(inventory.Hosts.Select(host => new
+        {
+            uuid = host.Uuid,
+            name = host.Name,
+            cluster_uuid = host.ClusterUuid,
+            cpu_model = host.CpuModel,
+            num_cpu_sockets = host.NumCpuSockets,
+            num_cpu_cores = host.NumCpuCores,
+            num_cpu_threads = host.NumCpuThreads,
+            cpu_frequency_in_hz = host.CpuFrequencyHz,
+            cpu_capacity_in_hz = host.CpuFrequencyHz * host.NumCpuCores,
+            memory_capacity_in_bytes = host.MemoryBytes,
+            num_vms = inventory.VmCount(host),
+            hypervisor_address = host.HypervisorAddress,
+            hypervisor_full_name = host.HypervisorFullName,
+            hypervisor_state = host.InMaintenance ? "kEnteredMaintenanceMode" : "kAcropolisNormal",
+            host_in_maintenance_mode = host.InMaintenance,
+            stats = AsText(inventory.HostStats(host))
+        })));
+
+        MapRead(V2 + "/virtual_disks", request =>
+        {
+            int page = Math.Max(1, Query(request, "page", 1));
+            int count = Math.Max(1, Query(request, "count", 500));
+            return Page(inventory.VirtualDisks, (page - 1) * count, count, disk => new
+            {
+                uuid = disk.Uuid,
+                attached_vm_uuid = disk.VmUuid,
+                attached_vmname = inventory.Vms.FirstOrDefault(v => v.Uuid == disk.VmUuid)?.Name,
+                cluster_uuid = inventory.StorageContainers.FirstOrDefault(c => c.Uuid == disk.StorageContainerUuid)?.ClusterUuid,
+                disk_address = disk.DiskAddress,
+                disk_capacity_in_bytes = disk.CapacityBytes,
+                storage_container_uuid = disk.StorageContainerUuid,
+                stats = AsText(disk.Stats ?? new())
+            });
         });
 
-        app.MapGet(V2 + "/vms", (HttpRequest request) =>
+        MapRead(V2 + "/storage_containers", _ => Entities(inventory.StorageContainers.Select(container => new
         {
-            lock (gate)
+            storage_container_uuid = container.Uuid,
+            name = container.Name,
+            cluster_uuid = container.ClusterUuid,
+            max_capacity = container.MaxCapacity,
+            compression_enabled = container.CompressionEnabled,
+            on_disk_dedup = container.OnDiskDedup,
+            stats = AsText(inventory.ContainerStats(container)),
+            usage_stats = AsText(new Dictionary<string, double>
             {
-                return Json(Page(inventory.Vms, Query(request, "offset", 0), Query(request, "count", 500), vm => new
-                {
-                    uuid = vm.Uuid,
-                    powerState = vm.PowerState,
-                    num_vcpus = vm.NumVcpus,
-                    num_cores_per_vcpu = vm.NumCoresPerVcpu,
-                    memorySizeBytes = vm.MemoryMb * 1024 * 1024,
-                    runningOnNdfs = vm.ControllerVm,
-                    vm_disk_info = inventory.VirtualDisks.Where(d => d.VmUuid == vm.Uuid).Select(d => new
-                    {
-                        size = d.CapacityBytes,
-                        storage_container_uuid = d.StorageContainerUuid,
-                        disk_address = new { device_bus = d.DiskAddress.Split('.')[0], device_index = int.Parse(d.DiskAddress.Split('.')[1]), vmdisk_uuid = d.Uuid }
-                    })
-                }));
-            }
+                ["storage.user_free_bytes"] = container.MaxCapacity - inventory.UsedBytes(container)
+            })
+        })));
+
+        MapRead(V2 + "/clusters", _ => Entities(inventory.Clusters.Select(cluster => new
+        {
+            uuid = cluster.Uuid,
+            name = cluster.Name,
+            version = cluster.Version,
+            full_version = cluster.FullVersion,
+            cluster_external_ipaddress = cluster.ExternalIp,
+            num_nodes = inventory.HostsIn(cluster).Count,
+            name_servers = cluster.NameServers,
+            ntp_servers = cluster.NtpServers
+        })));
+
+        MapRead(V2 + "/ha", _ =>
+        {
+            var cluster = inventory.Clusters.First();
+            return new { ha_state = cluster.HaState, failover_enabled = cluster.FailoverEnabled };
         });
 
-        app.MapGet(V2 + "/hosts", () =>
+        MapRead(V2 + "/snapshots", _ => Entities(inventory.Snapshots.Select(snapshot => new
         {
-            lock (gate)
-            {
-                return Json(Entities(inventory.Hosts.Select(host => new
-                {
-                    uuid = host.Uuid,
-                    name = host.Name,
-                    cluster_uuid = host.ClusterUuid,
-                    cpu_model = host.CpuModel,
-                    num_cpu_sockets = host.NumCpuSockets,
-                    num_cpu_cores = host.NumCpuCores,
-                    num_cpu_threads = host.NumCpuThreads,
-                    cpu_frequency_in_hz = host.CpuFrequencyHz,
-                    cpu_capacity_in_hz = host.CpuFrequencyHz * host.NumCpuCores,
-                    memory_capacity_in_bytes = host.MemoryBytes,
-                    num_vms = inventory.Vms.Count(v => v.HostUuid == host.Uuid),
-                    hypervisor_address = host.HypervisorAddress,
-                    hypervisor_full_name = host.HypervisorFullName,
-                    hypervisor_state = host.InMaintenance ? "kEnteredMaintenanceMode" : "kAcropolisNormal",
-                    host_in_maintenance_mode = host.InMaintenance,
-                    stats = AsText(inventory.HostStats(host))
-                })));
-            }
-        });
-
-        app.MapGet(V2 + "/virtual_disks", (HttpRequest request) =>
-        {
-            lock (gate)
-            {
-                int page = Math.Max(1, Query(request, "page", 1));
-                int count = Math.Max(1, Query(request, "count", 500));
-                return Json(Page(inventory.VirtualDisks, (page - 1) * count, count, disk => new
-                {
-                    uuid = disk.Uuid,
-                    attached_vm_uuid = disk.VmUuid,
-                    attached_vmname = inventory.Vms.FirstOrDefault(v => v.Uuid == disk.VmUuid)?.Name,
-                    cluster_uuid = inventory.StorageContainers.FirstOrDefault(c => c.Uuid == disk.StorageContainerUuid)?.ClusterUuid,
-                    disk_address = disk.DiskAddress,
-                    disk_capacity_in_bytes = disk.CapacityBytes,
-                    storage_container_uuid = disk.StorageContainerUuid,
-                    stats = AsText(disk.Stats ?? new())
-                }));
-            }
-        });
-
-        app.MapGet(V2 + "/storage_containers", () =>
-        {
-            lock (gate)
-            {
-                return Json(Entities(inventory.StorageContainers.Select(container => new
-                {
-                    storage_container_uuid = container.Uuid,
-                    name = container.Name,
-                    cluster_uuid = container.ClusterUuid,
-                    max_capacity = container.MaxCapacity,
-                    compression_enabled = container.CompressionEnabled,
-                    on_disk_dedup = container.OnDiskDedup,
-                    stats = AsText(inventory.ContainerStats(container)),
-                    usage_stats = AsText(new Dictionary<string, double>
-                    {
-                        ["storage.user_free_bytes"] = container.MaxCapacity - inventory.UsedBytes(container)
-                    })
-                })));
-            }
-        });
-
-        app.MapGet(V2 + "/clusters", () =>
-        {
-            lock (gate)
-            {
-                return Json(Entities(inventory.Clusters.Select(cluster => new
-                {
-                    uuid = cluster.Uuid,
-                    name = cluster.Name,
-                    version = cluster.Version,
-                    full_version = cluster.FullVersion,
-                    cluster_external_ipaddress = cluster.ExternalIp,
-                    num_nodes = inventory.Hosts.Count(h => h.ClusterUuid == cluster.Uuid),
-                    name_servers = cluster.NameServers,
-                    ntp_servers = cluster.NtpServers
-                })));
-            }
-        });
-
-        app.MapGet(V2 + "/ha", () =>
-        {
-            lock (gate)
-            {
-                var cluster = inventory.Clusters.First();
-                return Json(new { ha_state = cluster.HaState, failover_enabled = cluster.FailoverEnabled });
-            }
-        });
-
-        app.MapGet(V2 + "/snapshots", () =>
-        {
-            lock (gate)
-            {
-                return Json(Entities(inventory.Snapshots.Select(snapshot => new
-                {
-                    uuid = snapshot.Uuid,
-                    snapshot_name = snapshot.Name,
-                    vm_uuid = snapshot.VmUuid,
-                    group_uuid = snapshot.GroupUuid,
-                    created_time = snapshot.CreatedTimeUsecs
-                })));
-            }
-        });
+            uuid = snapshot.Uuid,
+            snapshot_name = snapshot.Name,
+            vm_uuid = snapshot.VmUuid,
+            group_uuid = snapshot.GroupUuid,
+            created_time = snapshot.CreatedTimeUsecs
+        })));
 
         app.MapPost(V2 + "/vms/{uuid}/set_power_state", async (string uuid, HttpRequest request) =>
         {
@@ -367,6 +322,16 @@ public sealed class StandIn : IAsyncDisposable
             }
         });
     }
+
+    /// <summary>A read-only GET whose answer is computed under the gate.</summary>
+    void MapRead(string path, Func<HttpRequest, object> answer) =>
+        app.MapGet(path, (HttpRequest request) =>
+        {
+            lock (gate)
+            {
+                return Json(answer(request));
+            }
+        });
 
     static object Entities<T>(IEnumerable<T> entities)
     {
@@ -543,8 +508,8 @@ public sealed class StandIn : IAsyncDisposable
             nameServerIpList = cluster.NameServers.Select(ip => new { ipv4 = new { value = ip } }).ToList(),
             ntpServerIpList = cluster.NtpServers.Select(ip => new { ipv4 = new { value = ip } }).ToList()
         },
-        nodes = new { numberOfNodes = inventory.Hosts.Count(h => h.ClusterUuid == cluster.Uuid) },
-        vmCount = inventory.Vms.Count(v => v.ClusterUuid == cluster.Uuid)
+        nodes = new { numberOfNodes = inventory.HostsIn(cluster).Count },
+        vmCount = inventory.VmCount(cluster)
     };
 
     object V4Host(HostItem host) => new
@@ -556,7 +521,7 @@ public sealed class StandIn : IAsyncDisposable
         {
             fullName = host.HypervisorFullName,
             externalAddress = new { ipv4 = new { value = host.HypervisorAddress } },
-            numberOfVms = inventory.Vms.Count(v => v.HostUuid == host.Uuid)
+            numberOfVms = inventory.VmCount(host)
         },
         controllerVm = new { extId = inventory.Vms.FirstOrDefault(v => v.ControllerVm && v.HostUuid == host.Uuid)?.Uuid, ipAddress = host.ControllerVmIp },
         cpuModel = host.CpuModel,

@@ -176,13 +176,7 @@ namespace Welrotra.API.V2.Client
             CancellationToken cancellationToken = default)
         {
             var endpoint = "/api/welrotra/v3/vms/list";
-            Log.Debug($"POST {endpoint}");
-
-            var content = new StringContent(
-                JsonConvert.SerializeObject(new { kind = "vm", offset, length }),
-                Encoding.UTF8,
-                "application/json");
-            var response = await _httpClient.PostAsync(endpoint, content, cancellationToken).ConfigureAwait(false);
+            var response = await SendPostAsync(endpoint, new { kind = "vm", offset, length }, cancellationToken).ConfigureAwait(false);
             return await HandleResponse<VmsV3Response>(response, endpoint).ConfigureAwait(false);
         }
 
@@ -384,15 +378,23 @@ namespace Welrotra.API.V2.Client
             object body,
             CancellationToken cancellationToken = default)
         {
+            var response = await SendPostAsync(endpoint, body, cancellationToken).ConfigureAwait(false);
+
+            await HandleResponse(response, endpoint).ConfigureAwait(false);
+        }
+
+        private Task<HttpResponseMessage> SendPostAsync(
+            string endpoint,
+            object body,
+            CancellationToken cancellationToken)
+        {
             Log.Debug($"POST {endpoint}");
 
             var content = new StringContent(
                 JsonConvert.SerializeObject(body),
                 Encoding.UTF8,
                 "application/json");
-            var response = await _httpClient.PostAsync(endpoint, content, cancellationToken).ConfigureAwait(false);
-
-            await HandleResponse(response, endpoint).ConfigureAwait(false);
+            return _httpClient.PostAsync(endpoint, content, cancellationToken);
         }
 
         private async Task<T> HandleResponse<T>(HttpResponseMessage response, string endpoint) where T : class
