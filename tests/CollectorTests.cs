@@ -43,7 +43,7 @@ namespace Welrotra.Tests
             Assert.Equal(3, collector.Repository.VirtualMachines.Count);
             Assert.Equal(2, collector.Repository.Datastores.Count);
 
-            using (var service = WelrotraV2Client.CreateWithApiKey(StandInHost.Host, standIn.ApiKey))
+            using (var service = WelrotraV2Client.CreateWithApiKey(StandInHost.Host, standIn.ApiKey, SslCertificateMode.TrustAll))
             {
                 await service.ForcePowerOffVmAsync(Web01);
             }

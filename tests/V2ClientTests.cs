@@ -1,5 +1,9 @@
+using System;
+using System.IO;
 using System.Linq;
 using System.Net;
+using System.Text.Json;
+using System.Text.Json.Nodes;
 using System.Threading.Tasks;
 using Welrotra.API.Exceptions;
 using Welrotra.API.V2.Client;
@@ -17,7 +21,7 @@ namespace Welrotra.Tests
         private static async Task<WelrotraV2Client> ConnectAsync(bool changesState = false)
         {
             var standIn = await StandInHost.StartAsync(changesState);
-            return WelrotraV2Client.CreateWithBasicAuth(StandInHost.Host, standIn.User, standIn.Password);
+            return WelrotraV2Client.CreateWithBasicAuth(StandInHost.Host, standIn.User, standIn.Password, SslCertificateMode.TrustAll);
         }
 
         [Fact]
@@ -83,10 +87,38 @@ namespace Welrotra.Tests
         }
 
         [Fact]
+        public async Task VmsPastTheFirstPageAreMergedToo()
+        {
+            // 500 more VMs listed ahead of the shipped ones put web-01 past the first page.
+            var inventory = JsonNode.Parse(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "inventory.json")),
+                documentOptions: new JsonDocumentOptions { CommentHandling = JsonCommentHandling.Skip });
+            var list = inventory["vms"].AsArray();
+            var template = list[2];
+            for (int i = 0; i < 500; i++)
+            {
+                var copy = template.DeepClone();
+                copy["uuid"] = $"00000009-0000-4000-8000-{i:D12}";
+                list.Insert(i, copy);
+            }
+            string path = Path.GetTempFileName();
+            File.WriteAllText(path, inventory.ToJsonString());
+            var standIn = await StandInHost.StartAsync(false, path);
+            File.Delete(path);
+            using var client = WelrotraV2Client.CreateWithBasicAuth(StandInHost.Host, standIn.User, standIn.Password, SslCertificateMode.TrustAll);
+
+            var vms = await new VmsFetcherV2(client).FetchAllAsync();
+
+            Assert.Equal(504, vms.Count);
+            var web = Assert.IsType<VirtualMachine>(vms.Single(v => v.Uuid == Web01));
+            Assert.Equal(45.3, web.CpuUsagePercent);
+            Assert.Single(web.DiskInfo);
+        }
+
+        [Fact]
         public async Task VmsAreStillListedWhenTheServiceHasNoV4()
         {
             var standIn = await StandInHost.StartAsync(false, "--no-v4");
-            using var client = WelrotraV2Client.CreateWithBasicAuth(StandInHost.Host, standIn.User, standIn.Password);
+            using var client = WelrotraV2Client.CreateWithBasicAuth(StandInHost.Host, standIn.User, standIn.Password, SslCertificateMode.TrustAll);
 
             var vms = await new VmsFetcherV2(client).FetchAllAsync();
 

@@ -1,6 +1,7 @@
 using System;
 using System.Linq;
 using System.Threading.Tasks;
+using Newtonsoft.Json;
 using Welrotra.API.V4.Client;
 using Welrotra.API.V4.Fetchers;
 using Welrotra.API.V4.Models.Entities;
@@ -16,7 +17,7 @@ namespace Welrotra.Tests
         private static async Task<WelrotraV4Client> ConnectAsync(params string[] args)
         {
             var standIn = await StandInHost.StartAsync(false, args);
-            return WelrotraV4Client.CreateWithBasicAuth(StandInHost.Host, standIn.User, standIn.Password);
+            return WelrotraV4Client.CreateWithBasicAuth(StandInHost.Host, standIn.User, standIn.Password, SslCertificateMode.TrustAll);
         }
 
         [Fact]
@@ -86,6 +87,25 @@ namespace Welrotra.Tests
             Assert.Equal(container.MaxCapacityBytes - container.UsedBytes, container.FreeSpaceBytes);
             Assert.Equal(2100, container.Iops);
             Assert.Equal(new[] { Web01, "00000003-7b7b-4000-8000-000000000002" }, snapshots.Select(s => s.VmUuid));
+        }
+
+        [Fact]
+        public void RecoveryPointTimeWithAnOffsetGivesUtcMicroseconds()
+        {
+            string zone = Environment.GetEnvironmentVariable("TZ");
+            Environment.SetEnvironmentVariable("TZ", "Asia/Tokyo");
+            TimeZoneInfo.ClearCachedData();
+            try
+            {
+                var snapshot = JsonConvert.DeserializeObject<Snapshot>("{\"creationTime\":\"1970-01-01T02:00:01+02:00\"}");
+
+                Assert.Equal(1000000, snapshot.CreatedTimeUsecs);
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("TZ", zone);
+                TimeZoneInfo.ClearCachedData();
+            }
         }
 
         [Fact]

@@ -298,7 +298,7 @@ public sealed class StandIn : IAsyncDisposable
                 if (vm == null) return NotFound("VM", uuid);
                 switch (transition)
                 {
-                    case "on": case "RESET": case "ACPI_REBOOT": vm.PowerState = "ON"; break;
+                    case "ON": case "RESET": case "ACPI_REBOOT": vm.PowerState = "ON"; break;
                     case "OFF": case "ACPI_SHUTDOWN": vm.PowerState = "OFF"; break;
                     default: return BadRequest($"Unknown transition: {transition}");
                 }

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Globalization;
 using Welrotra.Types.Enum;
 
 namespace Welrotra.Types.Entities
@@ -16,8 +17,8 @@ namespace Welrotra.Types.Entities
                 return 0;
             }
 
-            // No culture is passed, so the current culture's number format applies.
-            if (!double.TryParse(value, out var result))
+            // The service writes numbers with a dot, so they are read with the invariant culture.
+            if (!double.TryParse(value, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out var result))
             {
                 return 0;
             }

@@ -69,7 +69,7 @@ namespace Welrotra.API.V2.Client
             string host,
             string username,
             string password,
-            SslCertificateMode sslMode = SslCertificateMode.TrustAll)
+            SslCertificateMode sslMode = SslCertificateMode.Validate)
         {
             var settings = new WelrotraConnectionSettings
             {
@@ -94,7 +94,7 @@ namespace Welrotra.API.V2.Client
         public static WelrotraV2Client CreateWithApiKey(
             string host,
             string apiKey,
-            SslCertificateMode sslMode = SslCertificateMode.TrustAll)
+            SslCertificateMode sslMode = SslCertificateMode.Validate)
         {
             var settings = new WelrotraConnectionSettings
             {
@@ -127,6 +127,7 @@ namespace Welrotra.API.V2.Client
                     return response.StatusCode;
                 }
 
+                IsConnected = false;
                 Log.Warn($"Connection test failed with status {response.StatusCode}");
                 return response.StatusCode;
             }
@@ -302,7 +303,7 @@ namespace Welrotra.API.V2.Client
             switch (action)
             {
                 case WelrotraAction.PowerOnVm:
-                    return "on";
+                    return "ON";
 
                 case WelrotraAction.ForcePowerOffVm:
                     return "OFF"; // Hard power off

@@ -25,16 +25,24 @@ public partial class VmsFetcherV2
     {
         try
         {
-            VmsV3Response? resp = await client.GetVmsV3Async(0, DefaultPageSize, cancellationToken).ConfigureAwait(false);
-            if (resp?.Entities == null)
+            // The v3 list reports no total here, so pages are requested until one comes back short.
+            int offset = 0;
+            VmsV3Response? resp;
+            do
             {
-                log.Warn("V3 VM response returned null entities");
-                return;
+                resp = await client.GetVmsV3Async(offset, pageSize, cancellationToken).ConfigureAwait(false);
+                if (resp?.Entities == null)
+                {
+                    log.Warn("V3 VM response returned null entities");
+                    return;
+                }
+
+                MergeVms(resp.Entities.Select(FromV3), vmMap);
+
+                log.DebugFormat("Fetched {0} VMs from V3 API", resp.Entities.Length);
+                offset += resp.Entities.Length;
             }
-
-            MergeVms(resp.Entities.Select(FromV3), vmMap);
-
-            log.DebugFormat("Fetched {0} VMs from V3 API", resp.Entities.Length);
+            while (resp.Entities.Length > 0 && resp.Entities.Length == pageSize);
         }
         catch (WelrotraApiException ex) when (IsV3PcUnsupported(ex))
         {

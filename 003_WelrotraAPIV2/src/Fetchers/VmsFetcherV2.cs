@@ -61,33 +61,40 @@ public partial class VmsFetcherV2(
     {
         try
         {
-            // Only the first page is requested, starting at offset 0 with DefaultPageSize (500)
-            // rather than the configured pageSize.
-            VmsResponse? resp = await client.GetVmsV1Async(0, DefaultPageSize, cancellationToken).ConfigureAwait(false);
-            if (resp?.Entities == null)
+            // Pages of the configured pageSize are requested until the reported total is reached
+            // and a page comes back short, or a page comes back empty.
+            int offset = 0;
+            VmsResponse? resp;
+            do
             {
-                log.Warn("V1 VM response returned null entities");
-                return;
-            }
-
-            foreach (VirtualMachine vm in resp.Entities)
-            {
-                // Records without a UUID have no merge key and are dropped.
-                if (string.IsNullOrEmpty(vm.Uuid))
-                    continue;
-
-                if (!vmMap.TryGetValue(vm.Uuid, out VirtualMachine? existing))
+                resp = await client.GetVmsV1Async(offset, pageSize, cancellationToken).ConfigureAwait(false);
+                if (resp?.Entities == null)
                 {
-                    existing = new VirtualMachine();
-                    vmMap[vm.Uuid] = existing;
+                    log.Warn("V1 VM response returned null entities");
+                    return;
                 }
 
-                // Each record is applied onto the merged entry rather than replacing it, so fields
-                // from an earlier API survive unless a later one overwrites them.
-                vm.ApplyTo(existing);
-            }
+                foreach (VirtualMachine vm in resp.Entities)
+                {
+                    // Records without a UUID have no merge key and are dropped.
+                    if (string.IsNullOrEmpty(vm.Uuid))
+                        continue;
 
-            log.Debug($"Fetched {resp.Entities.Length} VMs from V1 API");
+                    if (!vmMap.TryGetValue(vm.Uuid, out VirtualMachine? existing))
+                    {
+                        existing = new VirtualMachine();
+                        vmMap[vm.Uuid] = existing;
+                    }
+
+                    // Each record is applied onto the merged entry rather than replacing it, so fields
+                    // from an earlier API survive unless a later one overwrites them.
+                    vm.ApplyTo(existing);
+                }
+
+                log.Debug($"Fetched {resp.Entities.Length} VMs from V1 API");
+                offset += resp.Entities.Length;
+            }
+            while (resp.Entities.Length > 0 && (offset < (resp.Metadata?.TotalEntities ?? 0) || resp.Entities.Length == pageSize));
         }
         catch (Exception ex)
         {
@@ -104,28 +111,35 @@ public partial class VmsFetcherV2(
     {
         try
         {
-            VmsResponse? resp = await client.GetVmsV2Async(0, DefaultPageSize, cancellationToken).ConfigureAwait(false);
-            if (resp?.Entities == null)
+            int offset = 0;
+            VmsResponse? resp;
+            do
             {
-                log.Warn("V2 VM response returned null entities");
-                return;
-            }
-
-            foreach (VirtualMachine vm in resp.Entities)
-            {
-                if (string.IsNullOrEmpty(vm.Uuid))
-                    continue;
-
-                if (!vmMap.TryGetValue(vm.Uuid, out VirtualMachine? existing))
+                resp = await client.GetVmsV2Async(offset, pageSize, cancellationToken).ConfigureAwait(false);
+                if (resp?.Entities == null)
                 {
-                    existing = new VirtualMachine();
-                    vmMap[vm.Uuid] = existing;
+                    log.Warn("V2 VM response returned null entities");
+                    return;
                 }
 
-                vm.ApplyTo(existing);
-            }
+                foreach (VirtualMachine vm in resp.Entities)
+                {
+                    if (string.IsNullOrEmpty(vm.Uuid))
+                        continue;
 
-            log.DebugFormat("Fetched {0} VMs from V2 API", resp.Entities.Length);
+                    if (!vmMap.TryGetValue(vm.Uuid, out VirtualMachine? existing))
+                    {
+                        existing = new VirtualMachine();
+                        vmMap[vm.Uuid] = existing;
+                    }
+
+                    vm.ApplyTo(existing);
+                }
+
+                log.DebugFormat("Fetched {0} VMs from V2 API", resp.Entities.Length);
+                offset += resp.Entities.Length;
+            }
+            while (resp.Entities.Length > 0 && (offset < (resp.Metadata?.TotalEntities ?? 0) || resp.Entities.Length == pageSize));
         }
         catch (Exception ex)
         {

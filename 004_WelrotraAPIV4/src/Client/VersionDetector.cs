@@ -33,7 +33,7 @@ public class VersionDetector
         {
             // Probes V4 with a one-row cluster list; the relative URL only resolves when the
             // HttpClient has a BaseAddress set.
-            var v4CapabilityCheck = await _httpClient.GetAsync(
+            using var v4CapabilityCheck = await _httpClient.GetAsync(
                 $"{WelrotraV4Constants.GetClusterMgmtUrl(WelrotraV4Constants.ClusterMgmtEndpoints.Clusters)}?$limit=1",
                 cancellationToken).ConfigureAwait(false);
 
@@ -45,10 +45,9 @@ public class VersionDetector
                 return ApiVersion.V4;
             }
         }
-        catch (Exception ex)
+        catch (Exception ex) when (!cancellationToken.IsCancellationRequested)
         {
-            // Network errors, timeouts and cancellation are all swallowed here, so a cancelled
-            // call still returns v2 rather than throwing.
+            // Network errors and timeouts are swallowed here; a cancelled call throws.
             _log.Debug("V4 API not available", ex);
         }
 
@@ -107,14 +106,14 @@ public class VersionDetector
                 testEndpoint = "/PrismGateway/services/rest/v1/cluster";
             }
 
-            var response = await _httpClient.GetAsync(testEndpoint, cancellationToken).ConfigureAwait(false);
+            using var response = await _httpClient.GetAsync(testEndpoint, cancellationToken).ConfigureAwait(false);
             // Only reports success status; a redirect or error body with a 2xx code counts as
             // valid.
             return response.IsSuccessStatusCode;
         }
-        catch (Exception ex)
+        catch (Exception ex) when (!cancellationToken.IsCancellationRequested)
         {
-            // Exceptions, including cancellation, are logged and reported as false instead of
+            // Exceptions other than cancellation are logged and reported as false instead of
             // propagating.
             _log.Warn("Authentication validation failed", ex);
             return false;

@@ -98,7 +98,7 @@ namespace Welrotra.API.V4.Client
             string host,
             string username,
             string password,
-            SslCertificateMode sslMode = SslCertificateMode.TrustAll)
+            SslCertificateMode sslMode = SslCertificateMode.Validate)
         {
             var settings = new WelrotraConnectionSettings
             {
@@ -125,7 +125,7 @@ namespace Welrotra.API.V4.Client
         public static WelrotraV4Client CreateWithApiKey(
             string host,
             string apiKey,
-            SslCertificateMode sslMode = SslCertificateMode.TrustAll)
+            SslCertificateMode sslMode = SslCertificateMode.Validate)
         {
             var settings = new WelrotraConnectionSettings
             {
@@ -218,6 +218,7 @@ namespace Welrotra.API.V4.Client
                 }
                 else
                 {
+                    IsConnected = false;
                     Log.WarnFormat("V4 connection test failed with status {0}", response.StatusCode);
                 }
                 return response.StatusCode;

@@ -9,6 +9,7 @@
 
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Net.Http;
 using System.Text;
 using System.Threading;
@@ -306,7 +307,8 @@ namespace Welrotra.API.V4.Stats
 
                 Log.DebugFormat("POST {0} - Fetching stats for {1} entities", endpoint, entityType);
 
-                var response = await _httpClient.PostAsync(endpoint, new StringContent(jsonPayload, Encoding.UTF8, "application/json"), cancellationToken)
+                using var content = new StringContent(jsonPayload, Encoding.UTF8, "application/json");
+                using var response = await _httpClient.PostAsync(endpoint, content, cancellationToken)
                     .ConfigureAwait(false);
 
                 // The body is read before the status check so a failed response can be logged with
@@ -357,7 +359,7 @@ namespace Welrotra.API.V4.Stats
                                                 // Only the first string of the sample is used. A
                                                 // value that does not parse leaves that metric out
                                                 // instead of storing 0.
-                                                if (double.TryParse(lastPoint.ValueList[0], out var val))
+                                                if (double.TryParse(lastPoint.ValueList[0], NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out var val))
                                                 {
                                                     // If a metric name appears twice for one entity, the
                                                     // later entry overwrites the earlier one.

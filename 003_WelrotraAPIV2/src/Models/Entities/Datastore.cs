@@ -2,6 +2,7 @@ using Welrotra.Types.Entities;
 using Newtonsoft.Json;
 using System.Runtime.Serialization;
 using System.Collections.Generic;
+using System.Globalization;
 
 namespace Welrotra.API.V2.Models.Entities
 {
@@ -99,10 +100,8 @@ namespace Welrotra.API.V2.Models.Entities
             }
 
             // Got something, second do we have a valid double to provide
-            if (!double.TryParse(val, out double result))
+            if (!double.TryParse(val, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out double result))
             {
-                // Parsing uses the current culture, so "1.5" may fail or misread where the decimal
-                // separator is a comma.
                 return 0.0;
             }
 

@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Runtime.Serialization;
 using Welrotra.Types.Entities;
 using Newtonsoft.Json;
@@ -218,7 +219,7 @@ namespace Welrotra.API.V2.Models.Entities
 
         /// <summary>
         /// Returns 0.0 when Stats is null, the key is missing, or the text does not parse, so
-        /// callers cannot tell an absent stat from a real zero. The text is parsed with the current
+        /// callers cannot tell an absent stat from a real zero. The text is parsed with the invariant
         /// culture's number format.
         /// </summary>
         public override double GetStat(String keyName)
@@ -231,7 +232,7 @@ namespace Welrotra.API.V2.Models.Entities
             double result;
             // A stat that fails to parse yields 0.0 rather than throwing, so one bad value never
             // aborts deserialization.
-            if (!double.TryParse(value, out result))
+            if (!double.TryParse(value, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out result))
             {
                 return 0.0;
             }

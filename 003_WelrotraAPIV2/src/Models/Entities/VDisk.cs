@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Globalization;
 using Welrotra.Types.Entities;
 using Newtonsoft.Json;
 using System.Runtime.Serialization;
@@ -62,13 +63,13 @@ namespace Welrotra.API.V2.Models.Entities
 
         /// <summary>
         /// A missing dictionary, a missing key or an unparsable value all give 0, so an absent
-        /// counter cannot be told apart from a true zero. Parsing uses the current culture, so
-        /// "1.5" may read differently on a comma-decimal locale.
+        /// counter cannot be told apart from a true zero. Parsing uses the invariant culture, so
+        /// "1.5" reads the same on every locale.
         /// </summary>
         public override double GetStat(string keyName)
         {
             if (Stats == null || !Stats.TryGetValue(keyName, out string value)) return 0;
-            return !double.TryParse(value, out double requestedValue) ? 0 : requestedValue;
+            return !double.TryParse(value, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out double requestedValue) ? 0 : requestedValue;
         }
 
         /// <summary>

@@ -4,6 +4,7 @@ using System.Linq;
 using System.Collections.Generic;
 using Welrotra.Types.Enum;
 using System;
+using System.Globalization;
 
 namespace Welrotra.API.V2.Models.Entities
 {
@@ -116,9 +117,9 @@ namespace Welrotra.API.V2.Models.Entities
         [JsonProperty("guestOsName")]
         public override string GuestOs
         {
-            // Reads the guest tools OS version, so it is null whenever GuestTools is null, even if
-            // JSON supplies guestOsName.
-            get { return this.GuestTools?.GuestOsVersion; }
+            // The name from JSON when one is given, else the guest tools OS version.
+            get { return base.GuestOs ?? this.GuestTools?.GuestOsVersion; }
+            set { base.GuestOs = value; }
         }
 
         /// <summary>
@@ -395,9 +396,8 @@ namespace Welrotra.API.V2.Models.Entities
             }
 
             double value;
-            // Parsing follows the current culture, so a decimal separator that differs from the
-            // culture's fails the parse and yields 0.
-            if (!double.TryParse(valueStr, out value))
+            // Parsing uses the invariant culture, as the service writes numbers with a dot.
+            if (!double.TryParse(valueStr, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out value))
             {
                 return 0;
             }
@@ -498,8 +498,6 @@ namespace Welrotra.API.V2.Models.Entities
                 }
             }
 
-            // GuestOs has no setter in this class's shown code; the assignment relies on the base
-            // property.
             if (!string.IsNullOrEmpty(this.GuestOs))
             {
                 if (string.IsNullOrEmpty(target.GuestOs))

@@ -53,10 +53,11 @@ namespace Welrotra.API.V4.Models.Entities
                 if (!CreationTime.HasValue)
                     return 0;
                 
-                // The epoch is built with UTC kind, but subtraction ignores kind, so a
-                // CreationTime parsed as local time is offset by the local zone.
+                // Subtraction ignores kind, so a CreationTime parsed as local time (from a time
+                // with an offset) is turned to UTC first.
                 DateTime epoch = new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc);
-                TimeSpan timeSpan = CreationTime.Value - epoch;
+                DateTime creationTime = CreationTime.Value.Kind == DateTimeKind.Local ? CreationTime.Value.ToUniversalTime() : CreationTime.Value;
+                TimeSpan timeSpan = creationTime - epoch;
                 // Milliseconds times 1000 gives microseconds, e.g. 1.5 s after the epoch is 1500
                 // ms, giving 1500000; any fraction below a microsecond is truncated.
                 return (Int64)(timeSpan.TotalMilliseconds * 1000);
