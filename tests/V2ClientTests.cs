@@ -18,9 +18,9 @@ namespace Welrotra.Tests
 {
     public class V2ClientTests
     {
-        private static async Task<WelrotraV2Client> ConnectAsync(bool changesState = false)
+        private static async Task<WelrotraV2Client> ConnectAsync(bool changesState = false, params string[] args)
         {
-            var standIn = await StandInHost.StartAsync(changesState);
+            var standIn = await StandInHost.StartAsync(changesState, args);
             return WelrotraV2Client.CreateWithBasicAuth(StandInHost.Host, standIn.User, standIn.Password, SslCertificateMode.TrustAll);
         }
 
@@ -102,9 +102,8 @@ namespace Welrotra.Tests
             }
             string path = Path.GetTempFileName();
             File.WriteAllText(path, inventory.ToJsonString());
-            var standIn = await StandInHost.StartAsync(false, path);
+            using var client = await ConnectAsync(false, path);
             File.Delete(path);
-            using var client = WelrotraV2Client.CreateWithBasicAuth(StandInHost.Host, standIn.User, standIn.Password, SslCertificateMode.TrustAll);
 
             var vms = await new VmsFetcherV2(client).FetchAllAsync();
 
@@ -117,8 +116,7 @@ namespace Welrotra.Tests
         [Fact]
         public async Task VmsAreStillListedWhenTheServiceHasNoV4()
         {
-            var standIn = await StandInHost.StartAsync(false, "--no-v4");
-            using var client = WelrotraV2Client.CreateWithBasicAuth(StandInHost.Host, standIn.User, standIn.Password, SslCertificateMode.TrustAll);
+            using var client = await ConnectAsync(false, "--no-v4");
 
             var vms = await new VmsFetcherV2(client).FetchAllAsync();
 

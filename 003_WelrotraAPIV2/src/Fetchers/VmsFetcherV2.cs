@@ -74,22 +74,7 @@ public partial class VmsFetcherV2(
                     return;
                 }
 
-                foreach (VirtualMachine vm in resp.Entities)
-                {
-                    // Records without a UUID have no merge key and are dropped.
-                    if (string.IsNullOrEmpty(vm.Uuid))
-                        continue;
-
-                    if (!vmMap.TryGetValue(vm.Uuid, out VirtualMachine? existing))
-                    {
-                        existing = new VirtualMachine();
-                        vmMap[vm.Uuid] = existing;
-                    }
-
-                    // Each record is applied onto the merged entry rather than replacing it, so fields
-                    // from an earlier API survive unless a later one overwrites them.
-                    vm.ApplyTo(existing);
-                }
+                MergeVms(resp.Entities, vmMap);
 
                 log.Debug($"Fetched {resp.Entities.Length} VMs from V1 API");
                 offset += resp.Entities.Length;
@@ -122,19 +107,7 @@ public partial class VmsFetcherV2(
                     return;
                 }
 
-                foreach (VirtualMachine vm in resp.Entities)
-                {
-                    if (string.IsNullOrEmpty(vm.Uuid))
-                        continue;
-
-                    if (!vmMap.TryGetValue(vm.Uuid, out VirtualMachine? existing))
-                    {
-                        existing = new VirtualMachine();
-                        vmMap[vm.Uuid] = existing;
-                    }
-
-                    vm.ApplyTo(existing);
-                }
+                MergeVms(resp.Entities, vmMap);
 
                 log.DebugFormat("Fetched {0} VMs from V2 API", resp.Entities.Length);
                 offset += resp.Entities.Length;
@@ -154,6 +127,7 @@ public partial class VmsFetcherV2(
     {
         foreach (VirtualMachine vm in vms)
         {
+            // Records without a UUID have no merge key and are dropped.
             if (string.IsNullOrEmpty(vm.Uuid))
                 continue;
 
@@ -163,6 +137,8 @@ public partial class VmsFetcherV2(
                 vmMap[vm.Uuid] = existing;
             }
 
+            // Each record is applied onto the merged entry rather than replacing it, so fields
+            // from an earlier API survive unless a later one overwrites them.
             vm.ApplyTo(existing);
         }
     }
