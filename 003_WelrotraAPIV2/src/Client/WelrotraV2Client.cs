@@ -146,7 +146,7 @@ namespace Welrotra.API.V2.Client
         /// <returns>Response containing all VMs</returns>
         public async Task<VmsResponse> GetVmsV1Async(
             int offset = 0,
-            int count = 500,
+            int count = WelrotraV2Constants.DefaultPageSize,
             CancellationToken cancellationToken = default)
         {
             var endpoint = WelrotraV2Constants.GetV1Url("/vms")
@@ -157,7 +157,7 @@ namespace Welrotra.API.V2.Client
 
         public async Task<VmsResponse> GetVmsV2Async(
             int offset = 0,
-            int count = 500,
+            int count = WelrotraV2Constants.DefaultPageSize,
             CancellationToken cancellationToken = default)
         {
             var endpoint = WelrotraV2Constants.GetV2Url("/vms")
@@ -173,7 +173,7 @@ namespace Welrotra.API.V2.Client
         /// <returns>Response containing the VMs from offset on, at most length of them</returns>
         public async Task<VmsV3Response> GetVmsV3Async(
             int offset = 0,
-            int length = 500,
+            int length = WelrotraV2Constants.DefaultPageSize,
             CancellationToken cancellationToken = default)
         {
             var endpoint = "/api/welrotra/v3/vms/list";
@@ -198,7 +198,7 @@ namespace Welrotra.API.V2.Client
         /// <returns>Response containing all virtual disks</returns>
         public async Task<VDisksResponse> GetVirtualDisksAsync(
             int page = 1, 
-            int count = 500,
+            int count = WelrotraV2Constants.DefaultPageSize,
             CancellationToken cancellationToken = default)
         {
             var endpoint = WelrotraV2Constants.GetV2Url("/virtual_disks")

@@ -50,7 +50,7 @@ public partial class VmsFetcherV2(
     readonly int pageSize = pageSize;
     readonly int maxRetries = maxRetries;
 
-    public const int DefaultPageSize = 500;
+    public const int DefaultPageSize = WelrotraV2Constants.DefaultPageSize;
     public const int DefaultMaxRetries = 3;
 
     static readonly ILog log = LogManager.GetLogger("VmsFetcher");

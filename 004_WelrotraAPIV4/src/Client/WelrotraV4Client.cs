@@ -254,7 +254,7 @@ namespace Welrotra.API.V4.Client
         /// <param name="cancellationToken">Cancellation token.</param>
         /// <returns>List of VMs.</returns>
         public async Task<ListResponseV4<VirtualMachine>> GetVmsAsync(
-            int limit = 50,
+            int limit = WelrotraV4Constants.DefaultPageSize,
             int skip = 0,
             string filter = null,
             CancellationToken cancellationToken = default)
@@ -302,7 +302,7 @@ namespace Welrotra.API.V4.Client
             int? samplingIntervalSeconds = null,
             string statType = "AVG",
             string[] selectFields = null,
-            int limit = 100,
+            int limit = WelrotraV4Constants.MaxPageSize,
             int skip = 0,
             CancellationToken cancellationToken = default)
         {
@@ -328,7 +328,7 @@ namespace Welrotra.API.V4.Client
         /// Lists all hosts in the cluster.
         /// </summary>
         public async Task<ListResponseV4<Host>> GetHostsAsync(
-            int limit = 50,
+            int limit = WelrotraV4Constants.DefaultPageSize,
             int skip = 0,
             string filter = null,
             CancellationToken cancellationToken = default)
@@ -366,7 +366,7 @@ namespace Welrotra.API.V4.Client
         /// Lists all clusters.
         /// </summary>
         public async Task<ListResponseV4<Cluster>> GetClustersAsync(
-            int limit = 50,
+            int limit = WelrotraV4Constants.DefaultPageSize,
             int skip = 0,
             string filter = null,
             CancellationToken cancellationToken = default)
@@ -404,7 +404,7 @@ namespace Welrotra.API.V4.Client
         /// Lists storage containers (datastores).
         /// </summary>
         public async Task<ListResponseV4<Datastore>> GetStorageContainersAsync(
-            int limit = 50,
+            int limit = WelrotraV4Constants.DefaultPageSize,
             int skip = 0,
             string filter = null,
             CancellationToken cancellationToken = default)
@@ -427,7 +427,7 @@ namespace Welrotra.API.V4.Client
         /// Lists VM recovery points (snapshots).
         /// </summary>
         public async Task<ListResponseV4<Snapshot>> GetVmRecoveryPointsAsync(
-            int limit = 50,
+            int limit = WelrotraV4Constants.DefaultPageSize,
             int skip = 0,
             string filter = null,
             CancellationToken cancellationToken = default)

@@ -23,7 +23,7 @@ namespace Welrotra.API.V4.Fetchers
         /// <summary>
         /// Default page size for fetching clusters.
         /// </summary>
-        public const int DefaultPageSize = 100;
+        public const int DefaultPageSize = WelrotraV4Constants.MaxPageSize;
 
         /// <summary>
         /// Default maximum retry attempts.

@@ -23,7 +23,7 @@ namespace Welrotra.API.V4.Fetchers
         private readonly int pageSize;
         private readonly int maxRetries;
 
-        public const int DefaultPageSize = 100;
+        public const int DefaultPageSize = WelrotraV4Constants.MaxPageSize;
         public const int DefaultMaxRetries = 3;
 
         public DatastoresFetcherV4Adapter(

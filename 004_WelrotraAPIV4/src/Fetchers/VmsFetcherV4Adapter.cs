@@ -21,7 +21,7 @@ namespace Welrotra.API.V4.Fetchers
         private readonly int _pageSize;
         private readonly int _maxRetries;
 
-        public const int DefaultPageSize = 100;
+        public const int DefaultPageSize = WelrotraV4Constants.MaxPageSize;
         public const int DefaultMaxRetries = 3;
 
         public VmsFetcherV4Adapter(
