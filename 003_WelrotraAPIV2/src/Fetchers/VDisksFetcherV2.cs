@@ -79,7 +79,7 @@ public class VDisksFetcherV2 : IVDisksFetcher
                     // Pause doubles each retry: 2s, 4s, then 8s with the defaults, 14s at most
                     // before the fourth try.
                     var delaySeconds = (int)Math.Pow(2, attempt + 1);
-                    Logger.WarnFormat(
+                    Logger.Warn(
                         $"Retry {attempt + 1}/{_maxRetries} for vdisk page at offset {offset} " +
                         $"(delay: {delaySeconds}s)");
 
@@ -103,7 +103,7 @@ public class VDisksFetcherV2 : IVDisksFetcher
             // A missing total becomes 0, which ends the loop after this page.
             totalCount = Convert.ToInt64(response.Metadata?.TotalEntities ?? 0);
 
-            Logger.InfoFormat(
+            Logger.Info(
                 $"Fetched {response.Entities.Length} v2.0 vdisks (offset: {offset}, " +
                 $"total: {totalCount}, actual: {allDisks.Count})");
 
@@ -117,7 +117,7 @@ public class VDisksFetcherV2 : IVDisksFetcher
         // Deduplicate by UUID (pagination boundaries can produce overlaps)
         var dedupedDisks = DeduplicateDisks(allDisks);
 
-        Logger.InfoFormat(
+        Logger.Info(
             $"v2.0 vdisks fetch complete: {dedupedDisks.Count} unique disks " +
             $"(total fetched before dedup: {allDisks.Count})");
 

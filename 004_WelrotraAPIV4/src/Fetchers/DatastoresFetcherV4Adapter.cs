@@ -85,8 +85,7 @@ namespace Welrotra.API.V4.Fetchers
             foreach (var v4 in allV4Datastores)
             {
                 // Each v4 container is used directly as the shared entity, so no copy is made.
-                DatastoreBase datastore = v4;
-                results.Add(datastore);
+                results.Add(v4);
                 log.Debug($"  mapped container '{v4.Name}' (ext_id={v4.ExtId}) " +
                           $"cluster_ext_id={v4.ClusterExtId ?? "null"}");
             }

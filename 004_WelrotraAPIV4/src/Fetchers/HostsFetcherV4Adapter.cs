@@ -81,8 +81,7 @@ namespace Welrotra.API.V4.Fetchers
             foreach (var v4 in allV4Hosts)
             {
                 // Each v4 host is used directly as the shared entity, with no copy made.
-                HostBase host = v4;
-                results.Add(host);
+                results.Add(v4);
                 log.Debug($"  mapped host '{v4.Name}' (ext_id={v4.ExtId}) " +
                           $"cvm_ip=[{v4.ControllerVm?.IpAddress ?? "null"}]");
             }

@@ -322,9 +322,7 @@ namespace Welrotra.API.V4.Stats
                     return groupResults;
                 }
 
-                // Parse response using Newtonsoft.Json (already have responseText)
-                var responseContent = responseText;
-                var statResponse = JsonConvert.DeserializeObject<AiopsStatsResponse>(responseContent);
+                var statResponse = JsonConvert.DeserializeObject<AiopsStatsResponse>(responseText);
 
                 if (statResponse?.GroupResults != null)
                 {
