@@ -168,17 +168,17 @@ public class Datastore : DatastoreBase, IEntityIdentifier
         // Each missing key reads as 0.0, so a partial snapshot zeroes the absent figures instead
         // of keeping earlier values. Iops is derived after ReadIops and WriteIops are set, e.g.
         // 120 read + 30 write = 150.
-        ReadIops = GetStat("controller_num_read_io");
-        WriteIops = GetStat("controller_num_write_io");
+        ReadIops = GetStat(StatKeys.ReadIops);
+        WriteIops = GetStat(StatKeys.WriteIops);
         Iops = ReadIops + WriteIops;
-        ReadLatencyUsecs = GetStat("controller_avg_read_io_latency_usecs");
-        WriteLatencyUsecs = GetStat("controller_avg_write_io_latency_usecs");
-        ReadRateKBps = GetStat("controller_read_io_bandwidth_kBps");
-        WriteRateKBps = GetStat("controller_write_io_bandwidth_kBps");
+        ReadLatencyUsecs = GetStat(StatKeys.ReadLatencyUsecs);
+        WriteLatencyUsecs = GetStat(StatKeys.WriteLatencyUsecs);
+        ReadRateKBps = GetStat(StatKeys.ReadBandwidthKBps);
+        WriteRateKBps = GetStat(StatKeys.WriteBandwidthKBps);
         // The long cast truncates toward zero, so a fractional byte count is dropped; a stat that
         // is missing, or a null snapshot, gives 0 used bytes, so FreeBytes then equals
         // MaxCapacityBytes.
-        UsedBytes = (long)GetStat("storage.user_unreserved_usage_bytes");
+        UsedBytes = (long)GetStat(StatKeys.UsedBytes);
     }
 
     /// <summary>
@@ -186,10 +186,6 @@ public class Datastore : DatastoreBase, IEntityIdentifier
     /// </summary>
     public static class StatKeys
     {
-        /// <summary>
-        /// These strings must match the literals read in OnStatsApplied, which does not use these
-        /// constants.
-        /// </summary>
         public const string ReadIops = "controller_num_read_io";
         public const string WriteIops = "controller_num_write_io";
         public const string ReadLatencyUsecs = "controller_avg_read_io_latency_usecs";
