@@ -11,7 +11,7 @@ namespace Welrotra.API.Authentication
     /// </summary>
     public sealed class ApiKeyAuthenticationProvider : Interfaces.IAuthenticationProvider
     {
-        // Require fields
+        // Required fields
         private readonly ApiKeyCredential _credential;
 
         // Configuration fields

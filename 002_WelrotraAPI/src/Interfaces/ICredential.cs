@@ -9,7 +9,7 @@ namespace Welrotra.API.Interfaces
     public interface ICredential
     {
         /// <summary>
-        /// Gets the type of credential (UsernamePassword or ApiKey).
+        /// Gets the type of credential (Basic or ApiKey).
         /// </summary>
         CredentialType CredentialType { get; }
 

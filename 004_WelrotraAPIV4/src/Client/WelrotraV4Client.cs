@@ -30,12 +30,12 @@ namespace Welrotra.API.V4.Client
     ///     CredentialType = CredentialType.Basic
     /// };
     ///
-    /// var httpHandler = WelrotraClientFactory.Create(
+    /// var httpClient = WelrotraClientFactory.Create(
     ///     settings,
     ///     new BasicCredential("admin", "password")
     /// );
     ///
-    /// using var client = new WelrotraV4Client(httpHandler, settings);
+    /// using var client = new WelrotraV4Client(httpClient, settings);
     ///
     /// // List all VMs
     /// var vms = await client.GetVmsAsync();

@@ -119,7 +119,7 @@ namespace Welrotra.API.V2.Models.Entities
         /// read here.
         /// </summary>
         [OnDeserialized]
-        internal void setValuesOnDeserialized(StreamingContext context)
+        internal void SetValuesOnDeserialized(StreamingContext context)
         {
             // We have to manually set some values as we grab them from other
             // places than the API represented by JSON

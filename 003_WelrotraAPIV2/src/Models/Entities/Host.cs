@@ -7,7 +7,7 @@ using Newtonsoft.Json;
 namespace Welrotra.API.V2.Models.Entities
 {
     /// <summary>
-    /// Information about an instance of running hypervisor. It gets listed as a a compute only node (i.e. a host) in the prism UI.
+    /// Information about an instance of running hypervisor. It gets listed as a compute only node (i.e. a host) in the prism UI.
     /// Use this entity to get information about the host, managed by the cluster.
     /// Used in REST API v2.0 calls starting from /hosts.
     /// </summary>
@@ -248,7 +248,7 @@ namespace Welrotra.API.V2.Models.Entities
         internal void OnDeserialized(StreamingContext context)
         {
             // ppm == 1/1000000
-            // Convert the cpu usage to percents.
+            // Convert the cpu usage to percents, e.g. 250000 ppm becomes 25.0 percent.
             CpuUsagePercent = GetStat(StatKeys.CpuUsagePpm)/10000;
             // Convert the memory usage to percents.
             MemoryUsagePercent = GetStat(StatKeys.MemoryUsagePpm)/10000;
@@ -258,27 +258,23 @@ namespace Welrotra.API.V2.Models.Entities
             ReadRateKBps = GetStat(StatKeys.ReadBandwidthKBps);
             // Update write rate.
             WriteRateKBps = GetStat(StatKeys.WriteBandwidthKBps);
-            // Update network throughput.
+            // Update network throughput, e.g. transmitted 1000 plus received 500 gives 1500.
             NetworkThroughputBytes = GetStat(StatKeys.TransmittedBytes) + GetStat(StatKeys.ReceivedBytes);
-            // Update hyper-threading.
+            // Update hyper-threading. A null or zero core count falls back to 0, so any positive
+            // thread count then reports hyper-threading enabled.
             HyperThreadingEnabled = NumCpuThreads > (NumCpuCores ?? 0);
             // Update maintenance mode
             if (!String.IsNullOrEmpty(HypervisorState))
             {
                 // This only runs when HypervisorState is non-empty. Otherwise the deserialized
                 // host_in_maintenance_mode value is kept. Any non-empty state other than the
-                // maintenance constant sets false, overriding the JSON value. For example, 250000
-                // ppm CPU becomes 25.0 percent, and transmitted 1000 plus received 500 gives a
-                // NetworkThroughputBytes of 1500.
+                // maintenance constant sets false, overriding the JSON value.
                 HostInMaintenanceMode = (HypervisorState == ENTERED_MAINTENANCE_MODE);
             }
             // Update boot time.
             if (BootTimeInUsecs == 0)
             {
-                // Zero boot time means "not reported" and becomes null. Because this runs after
-                // the hyper-threading check, that check sees the raw core count. A null or zero
-                // count falls back to 0, so any positive thread count then reports hyper-threading
-                // enabled.
+                // Zero boot time means "not reported" and becomes null.
                 BootTimeInUsecs = null;
             }
             // Update num CPU cores.

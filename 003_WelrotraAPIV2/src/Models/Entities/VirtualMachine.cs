@@ -206,8 +206,8 @@ namespace Welrotra.API.V2.Models.Entities
         /// Helper method to populate the properties from dynamic data.
         /// Should only be used with API V2 data.
         /// </summary>
-        /// <param name="sourceEntity">Entity to apply the values calculated from the statistics to.</param>
-        private void UpdateFromDynamicData(VirtualMachine sourceEntity)
+        /// <param name="targetEntity">Entity to apply the values calculated from the statistics to.</param>
+        private void UpdateFromDynamicData(VirtualMachine targetEntity)
         {
             // Stats are in parts per million; dividing by 10,000 gives a percentage, e.g. 250,000
             // ppm becomes 25.0.
@@ -216,40 +216,40 @@ namespace Welrotra.API.V2.Models.Entities
             // overwrite the target and a real reading of 0 is never applied.
             if (hypervisorCpuUsage > 0)
             {
-                sourceEntity.CpuUsagePercent = hypervisorCpuUsage;
+                targetEntity.CpuUsagePercent = hypervisorCpuUsage;
             }
 
             // Same ppm-to-percent scaling: 50,000 ppm becomes 5.0 percent ready time.
             double cpuReadyTimePct = GetStat(StatKeys.CpuReadyTimePpm) / 10000.0D;
             if (cpuReadyTimePct > 0)
             {
-                sourceEntity.CpuReadyPercent = cpuReadyTimePct;
+                targetEntity.CpuReadyPercent = cpuReadyTimePct;
             }
 
             // Same ppm-to-percent scaling: 600,000 ppm becomes 60.0 percent memory usage.
             double memoryUsage = GetStat(StatKeys.MemoryUsagePpm) / 10000.0D;
             if (memoryUsage > 0)
             {
-                sourceEntity.MemoryUsagePercent = memoryUsage;
+                targetEntity.MemoryUsagePercent = memoryUsage;
             }
 
             // Bandwidth and latency stats are taken as reported, with no unit scaling.
             double readRateKBps = GetStat(StatKeys.ReadBandwidthKBps);
             if (readRateKBps > 0)
             {
-                sourceEntity.ReadRateKBps = readRateKBps;
+                targetEntity.ReadRateKBps = readRateKBps;
             }
 
             double writeRateKBps = GetStat(StatKeys.WriteBandwidthKBps);
             if (writeRateKBps > 0)
             {
-                sourceEntity.WriteRateKBps = writeRateKBps;
+                targetEntity.WriteRateKBps = writeRateKBps;
             }
 
             double ioLatency = GetStat(StatKeys.AvgIoLatencyUsecs);
             if (ioLatency > 0)
             {
-                sourceEntity.AvgIoLatencyUsecs = ioLatency;
+                targetEntity.AvgIoLatencyUsecs = ioLatency;
             }
 
             // Uses this entity's counts, not the target's; for example 4 vCPUs with 2 cores each
@@ -257,7 +257,7 @@ namespace Welrotra.API.V2.Models.Entities
             int totalCpuCores = (int)(this.NumVcpus * this.NumCoresPerVcpu);
             if (totalCpuCores > 0)
             {
-                sourceEntity.TotalCpuCores = totalCpuCores;
+                targetEntity.TotalCpuCores = totalCpuCores;
             }
         }
 
@@ -288,7 +288,7 @@ namespace Welrotra.API.V2.Models.Entities
         public VmDiskInfo[] DiskInfo { get; set; }
 
         /// <summary>
-        /// Enabled vM features.
+        /// Enabled VM features.
         /// </summary>
         [JsonProperty("vmFeatures")]
         public VmFeatures Features { get; set; }
@@ -349,7 +349,7 @@ namespace Welrotra.API.V2.Models.Entities
         public override double VDiskReadIops { get; set; }
 
         /// <summary>
-        /// Latency of reads from all VM disks fmeasured in microseconds.
+        /// Latency of reads from all VM disks measured in microseconds.
         /// </summary>
         public override double VDiskReadLatencyUs { get; set; }
 
@@ -364,7 +364,7 @@ namespace Welrotra.API.V2.Models.Entities
         public override double VDiskWriteIops { get; set; }
 
         /// <summary>
-        /// Latency of writes from all VM disks fmeasured in microseconds.
+        /// Latency of writes from all VM disks measured in microseconds.
         /// </summary>
         public override double VDiskWriteLatencyUs { get; set; }
 
