@@ -55,7 +55,26 @@ public partial class VmsFetcherV2(
 
     static readonly ILog log = LogManager.GetLogger("VmsFetcher");
 
-    async Task FetchV1VmsAsync(
+    Task FetchV1VmsAsync(
+        Dictionary<string, VirtualMachine> vmMap,
+        CancellationToken cancellationToken)
+    {
+        return FetchVmPagesAsync("V1", client.GetVmsV1Async, vmMap, cancellationToken);
+    }
+
+    Task FetchV2VmsAsync(
+        Dictionary<string, VirtualMachine> vmMap,
+        CancellationToken cancellationToken)
+    {
+        return FetchVmPagesAsync("V2", client.GetVmsV2Async, vmMap, cancellationToken);
+    }
+
+    /// <summary>
+    /// Reads the v1 or v2 VM list page by page and merges each page into the map.
+    /// </summary>
+    async Task FetchVmPagesAsync(
+        string api,
+        Func<int, int, CancellationToken, Task<VmsResponse>> getPage,
         Dictionary<string, VirtualMachine> vmMap,
         CancellationToken cancellationToken)
     {
@@ -67,56 +86,25 @@ public partial class VmsFetcherV2(
             VmsResponse? resp;
             do
             {
-                resp = await client.GetVmsV1Async(offset, pageSize, cancellationToken).ConfigureAwait(false);
+                resp = await getPage(offset, pageSize, cancellationToken).ConfigureAwait(false);
                 if (resp?.Entities == null)
                 {
-                    log.Warn("V1 VM response returned null entities");
+                    log.WarnFormat("{0} VM response returned null entities", api);
                     return;
                 }
 
                 MergeVms(resp.Entities, vmMap);
 
-                log.Debug($"Fetched {resp.Entities.Length} VMs from V1 API");
+                log.DebugFormat("Fetched {0} VMs from {1} API", resp.Entities.Length, api);
                 offset += resp.Entities.Length;
             }
             while (resp.Entities.Length > 0 && (offset < (resp.Metadata?.TotalEntities ?? 0) || resp.Entities.Length == pageSize));
         }
         catch (Exception ex)
         {
-            log.Error("Failed to fetch V1 VM data", ex);
+            log.Error($"Failed to fetch {api} VM data", ex);
             // The error is logged and rethrown, so one failing generation stops the whole fetch
             // and leaves no partial list.
-            throw;
-        }
-    }
-
-    async Task FetchV2VmsAsync(
-        Dictionary<string, VirtualMachine> vmMap,
-        CancellationToken cancellationToken)
-    {
-        try
-        {
-            int offset = 0;
-            VmsResponse? resp;
-            do
-            {
-                resp = await client.GetVmsV2Async(offset, pageSize, cancellationToken).ConfigureAwait(false);
-                if (resp?.Entities == null)
-                {
-                    log.Warn("V2 VM response returned null entities");
-                    return;
-                }
-
-                MergeVms(resp.Entities, vmMap);
-
-                log.DebugFormat("Fetched {0} VMs from V2 API", resp.Entities.Length);
-                offset += resp.Entities.Length;
-            }
-            while (resp.Entities.Length > 0 && (offset < (resp.Metadata?.TotalEntities ?? 0) || resp.Entities.Length == pageSize));
-        }
-        catch (Exception ex)
-        {
-            log.Error("Failed to fetch V2 VM data", ex);
             throw;
         }
     }
