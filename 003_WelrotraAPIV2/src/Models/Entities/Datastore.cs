@@ -2,7 +2,6 @@ using Welrotra.Types.Entities;
 using Newtonsoft.Json;
 using System.Runtime.Serialization;
 using System.Collections.Generic;
-using System.Globalization;
 
 namespace Welrotra.API.V2.Models.Entities
 {
@@ -92,21 +91,7 @@ namespace Welrotra.API.V2.Models.Entities
         /// </summary>
         public override double GetStat(string keyName)
         {
-            // First verify for this
-            if (Stats == null
-                || !Stats.TryGetValue(keyName, out string val))
-            {
-                return 0.0;
-            }
-
-            // Got something, second do we have a valid double to provide
-            if (!double.TryParse(val, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out double result))
-            {
-                return 0.0;
-            }
-
-            // Good enough, finally some statistics to send back
-            return result;
+            return ParseStat(Stats, keyName);
         }
 
         public double GetUsageStat(string keyName)

@@ -1,5 +1,4 @@
 using System;
-using System.Globalization;
 using System.Runtime.Serialization;
 using Welrotra.Types.Entities;
 using Newtonsoft.Json;
@@ -224,19 +223,7 @@ namespace Welrotra.API.V2.Models.Entities
         /// </summary>
         public override double GetStat(String keyName)
         {
-            string value;
-            if (Stats == null || !Stats.TryGetValue(keyName, out value))
-            {
-                return 0.0;
-            }
-            double result;
-            // A stat that fails to parse yields 0.0 rather than throwing, so one bad value never
-            // aborts deserialization.
-            if (!double.TryParse(value, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out result))
-            {
-                return 0.0;
-            }
-            return result;
+            return ParseStat(Stats, keyName);
         }
 
         /// <summary>

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using System.Globalization;
 using Welrotra.Types.Entities;
 using Newtonsoft.Json;
 using System.Runtime.Serialization;
@@ -68,8 +67,7 @@ namespace Welrotra.API.V2.Models.Entities
         /// </summary>
         public override double GetStat(string keyName)
         {
-            if (Stats == null || !Stats.TryGetValue(keyName, out string value)) return 0;
-            return !double.TryParse(value, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out double requestedValue) ? 0 : requestedValue;
+            return ParseStat(Stats, keyName);
         }
 
         /// <summary>

@@ -4,7 +4,6 @@ using System.Linq;
 using System.Collections.Generic;
 using Welrotra.Types.Enum;
 using System;
-using System.Globalization;
 
 namespace Welrotra.API.V2.Models.Entities
 {
@@ -382,27 +381,7 @@ namespace Welrotra.API.V2.Models.Entities
         /// <returns>Value of the found stat.</returns>
         public override double GetStat(string keyName)
         {
-            // Every failure path returns 0, so callers cannot distinguish a missing stat from a
-            // genuine zero.
-            if (this.Stats == null)
-            {
-                return 0;
-            }
-
-            string valueStr;
-            if (!this.Stats.TryGetValue(keyName, out valueStr))
-            {
-                return 0;
-            }
-
-            double value;
-            // Parsing uses the invariant culture, as the service writes numbers with a dot.
-            if (!double.TryParse(valueStr, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out value))
-            {
-                return 0;
-            }
-
-            return value;
+            return ParseStat(Stats, keyName);
         }
 
         /// <summary>
